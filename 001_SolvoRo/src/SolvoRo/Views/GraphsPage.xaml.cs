@@ -1,0 +1,15 @@
+using SolvoRo.Services;
+using SolvoRo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Microcharts;
+using Microcharts.Forms;
+using SkiaSharp;
+
+namespace SolvoRo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class GraphsPage : ContentPage
+    {
+    }
+}

@@ -76,12 +76,14 @@ namespace SolvoRo
         }
 
 
+        static LogChangedEventHandler logChangedHandler;   // the one handler: ShowLoginPage runs more than once
         void ShowLoginPage()
         {
             User.Instance.Logout();
             if (MainPage is LoginPage) return;
             MainPage = new LoginPage();
-            User.Instance.LogChanged += (bool logged, bool skipped) => {
+            User.Instance.LogChanged -= logChangedHandler;
+            User.Instance.LogChanged += logChangedHandler = (bool logged, bool skipped) => {
                 if (!logged && !skipped)
                 {
                     ShowLoginPage();

@@ -1,5 +1,4 @@
 using SolvoRo.Communication;
-using SolvoRo.Resources;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

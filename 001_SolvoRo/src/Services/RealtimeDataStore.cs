@@ -1,6 +1,5 @@
 using SolvoRo.Communication;
 using SolvoRo.Models;
-using SolvoRo.Resources;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -17,6 +17,11 @@ namespace SolvoRo.Views
         public DeviceInfoPage()
         {
             InitializeComponent();
+            if (Device.RuntimePlatform == "Android")
+            {
+                NavigationPage.SetHasBackButton(this, false);
+                ToolbarItems.Clear();
+            }
 
             deviceInfoViewModel = new DeviceInfoViewModel();
             this.BindingContext = deviceInfoViewModel;
@@ -28,7 +33,7 @@ namespace SolvoRo.Views
             {
                 base.OnAppearing();
 
-                dataLayout.Children.Add(LoadDataTemplate());
+                BindableLayout.SetItemTemplate(dataLayout, new DataTemplate(LoadDataTemplate));
             }
             catch (Exception ex)
             {

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SolvoRo.Views;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class DeviceInfoPage : ContentPage
 {
     

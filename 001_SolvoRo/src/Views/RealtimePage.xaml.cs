@@ -4,10 +4,7 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using SolvoRo.ViewModels;
 using SolvoRo.Controls;
 using SolvoRo.Converters;
-using SolvoRo.Utils;
-using SolvoRo.Persistence;
-using SolvoRo.Integration.Communication;
-using SolvoRo.Integration.Base;
+using SolvoRo.Data;
 using Xamarin.Essentials;
 using ControllerDevice = SolvoRo.Communication.Device;
 
@@ -16,16 +13,9 @@ namespace SolvoRo.Views
 {
 	public partial class RealtimePage : ContentPage
 	{
-		public RealtimePage ()
-		{
-			InitializeComponent ();
-
-			BindingContext = new RealtimeViewModel ();
-		}
-
 		private void InitializeComponent ()
 		{
-			BindingContext = new RealtimeViewModel ();
+			BindingContext = ViewModelFactory.newVMRealtime ();
 			Resources.Add ("RealtimeValueConverter", new RealtimeValueConverter ());
 
 			var rootGrid = new Grid {

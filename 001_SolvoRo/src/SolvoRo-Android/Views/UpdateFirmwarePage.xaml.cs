@@ -4,6 +4,7 @@ using SolvoRo.Services;
 using SolvoRo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Device = Xamarin.Forms.Device;
 
 namespace SolvoRo.Views
 {

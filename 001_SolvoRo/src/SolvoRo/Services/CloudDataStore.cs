@@ -13,6 +13,8 @@ using SolvoRo.Models;
 
 namespace SolvoRo.Services {
     public class CloudDataStore {
+        static string BaseUrl => Environment.GetEnvironmentVariable("SOLVORO_BACKEND_URL") ?? "https://www.backend.example";
+
         private class LoginResponseData {
             public int Id { get; set; }
 
@@ -121,7 +123,7 @@ namespace SolvoRo.Services {
                         NoCache = true
                     };
 
-                    Uri uri = new Uri($"https://www.backend.example/api/v3/login?username={Uri.EscapeDataString(username ?? string.Empty)}&password={Uri.EscapeDataString(password ?? string.Empty)}");
+                    Uri uri = new Uri($"{BaseUrl}/api/v3/login?username={Uri.EscapeDataString(username ?? string.Empty)}&password={Uri.EscapeDataString(password ?? string.Empty)}");
 
                     HttpResponseMessage response = await client.GetAsync(uri);
 
@@ -164,7 +166,7 @@ namespace SolvoRo.Services {
                         NoCache = true
                     };
 
-                    Uri uri = new Uri($"https://www.backend.example/api/matrix/{User.Instance.ID}");
+                    Uri uri = new Uri($"{BaseUrl}/api/matrix/{User.Instance.ID}");
 
                     HttpResponseMessage response = await client.GetAsync(uri);
 
@@ -272,7 +274,7 @@ namespace SolvoRo.Services {
                         NoCache = true
                     };
 
-                    Uri uri = new Uri("https://www.backend.example/api/v2/dealers");
+                    Uri uri = new Uri(BaseUrl + "/api/v2/dealers");
 
                     HttpResponseMessage response = await client.GetAsync(uri);
 
@@ -324,7 +326,7 @@ namespace SolvoRo.Services {
                         NoCache = true
                     };
 
-                    Uri uri = new Uri("https://www.backend.example/api/v3/firmware/app");
+                    Uri uri = new Uri(BaseUrl + "/api/v3/firmware/app");
 
                     HttpResponseMessage response = await client.GetAsync(uri);
 
@@ -375,7 +377,7 @@ namespace SolvoRo.Services {
                     {
                         string content = JsonConvert.SerializeObject(data);
 
-                        Uri uri = new Uri("https://www.backend.example/api/v2/report");
+                        Uri uri = new Uri(BaseUrl + "/api/v2/report");
 
                         StringContent sc = new StringContent(content, Encoding.UTF8, "application/json");
 

@@ -765,7 +765,7 @@ namespace SolvoRo.ViewModels
 
                                             if (pharmaThermostatProbeSource == PharmaThermostatProbeSource.NTC)
                                                 newColdroomValues.Add((encodedSampleTime.Value, (pharmaNTCValue == null) ? 0 : pharmaNTCValue.Value));
-                                            else if (pharmaThermostatProbeSource == PharmaThermostatProbeSource.PRT)
+                                            else if (pharmaThermostatProbeSource == PharmaThermostatProbeSource.PT1000_T)
                                                 newColdroomValues.Add((encodedSampleTime.Value, (pharmaPRTValue == null) ? 0 : pharmaPRTValue.Value));
 
                                             newEvaporatorValues.Add((encodedSampleTime.Value, (evaporatorValue == null) ? 0 : evaporatorValue.Value));

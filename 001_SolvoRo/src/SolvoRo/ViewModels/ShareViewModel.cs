@@ -14,6 +14,7 @@ using Device = SolvoRo.Communication.Device;
 
 namespace SolvoRo.ViewModels
 {
+    using Tools = SolvoRo.Communication.Tools;
     public class ShareViewModel : BaseViewModel
     {
         /// <summary>

@@ -8,7 +8,6 @@ using SkiaSharp;
 
 namespace SolvoRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GraphsPage : ContentPage
     {
     }

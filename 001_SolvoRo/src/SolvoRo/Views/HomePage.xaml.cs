@@ -4,6 +4,7 @@ using SolvoRo.Models;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Device = SolvoRo.Communication.Device;
 
 namespace SolvoRo.Views
 {

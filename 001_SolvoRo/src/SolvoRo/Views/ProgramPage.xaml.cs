@@ -3,16 +3,11 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SolvoRo.Models;
-using IPMAddress;
 
 namespace SolvoRo.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProgramPage : ContentPage
     {
-      public ProgramPage()
-        {
-            InitializeComponent();
-        }
     }
 }

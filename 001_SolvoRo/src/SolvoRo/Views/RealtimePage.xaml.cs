@@ -6,26 +6,11 @@ using SolvoRo.Data;
 
 namespace SolvoRo.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class RealtimePage : ContentPage
 	{
-		public RealtimePage ()
-		{
-			InitializeComponent();
-		}
+        object LoadItemTemplate() => new RealtimeItemTemplate(this).LoadDataTemplate();
 
-        protected override void OnAppearing()
-        {
-            Settings.isCNXRealTime = true;
-            ViewModelFactory.getVMRealtime().proccessValues();
-            base.OnAppearing();
-        }
-
-        protected override void OnDisappearing()
-        {
-            Settings.isCNXRealTime = false;
-            base.OnDisappearing();
-        }
+        object LoadSecondaryItemTemplate() => new RealtimeItemTemplate(this).LoadDataTemplate();
 
         private sealed class RealtimeItemTemplate
         {
@@ -115,7 +100,7 @@ namespace SolvoRo.Views
                 {
                     FontSize = 18,
                     TextColor = (Color)FindResource("DetailTextColor"),
-                    FontFamily = (string)FindResource(fontKey)
+                    FontFamily = (OnPlatform<string>)FindResource(fontKey)
                 };
                 span.SetBinding(Span.TextProperty, textBinding);
                 return span;

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Timers;
 using Newtonsoft.Json.Linq;
 using SolvoRo.Views;
-using SolvoRo.Support_Classes;
 using Timer = System.Timers.Timer;
 using SolvoRo.Models;
 using Xamarin.Essentials;

@@ -2,6 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using SolvoRo.ViewModels;
+using SolvoRo.Data;
 
 namespace SolvoRo.Views
 {
@@ -22,6 +23,7 @@ namespace SolvoRo.Views
 
         protected override void OnAppearing()
         {
+            Settings.isCNXRealTime = true;
             base.OnAppearing();
 
             var viewModel = BindingContext as RealtimeViewModel;
@@ -33,10 +35,12 @@ namespace SolvoRo.Views
                 }
                 viewModel.AutoUpdate = true;
             }
+            ViewModelFactory.getVMRealtime().proccessValues();
         }
 
         protected override void OnDisappearing()
         {
+            Settings.isCNXRealTime = false;
             base.OnDisappearing();
 
             var viewModel = BindingContext as RealtimeViewModel;

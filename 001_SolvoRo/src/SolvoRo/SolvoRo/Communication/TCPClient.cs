@@ -209,7 +209,7 @@ namespace SolvoRo.Communication
                 if (client == null || !client.IsConnected)
                 {
                     client = new TcpSocketClient();
-                    await client.ConnectAsync("192.168.2.1", "10000", false);
+                    await client.ConnectAsync(Environment.GetEnvironmentVariable("SOLVORO_DEVICE_HOST") ?? "192.168.2.1", Environment.GetEnvironmentVariable("SOLVORO_DEVICE_PORT") ?? "10000", false);
                 }
                 DeviceDetected = client != null && client.IsConnected && client.ReadStream != null && client.WriteStream != null;
                 watch.Stop();

@@ -11,21 +11,6 @@ namespace SolvoRo.Views
     {
         ProgramViewModel viewModel;
 
-        public ProgramPage()
-        {
-            InitializeComponent();
-
-            // Hide the back button on Android and clear the toolbar items, this will prevent users from navigating back
-            if (Device.RuntimePlatform == "Android")
-            {
-                NavigationPage.SetHasBackButton(this, false);
-                ToolbarItems.Clear();
-            }
-
-            BindingContext = viewModel = new ProgramViewModel(this);
-            viewModel.ClearData(true);
-        }
-
         protected override void OnAppearing()
         {
             base.OnAppearing();

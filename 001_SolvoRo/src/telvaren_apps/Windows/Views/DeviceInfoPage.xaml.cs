@@ -9,19 +9,8 @@ using Acr.UserDialogs;
 
 namespace SolvoRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeviceInfoPage : ContentPage
     {
-        public DeviceInfoPage()
-        {
-            InitializeComponent();
-            if (Device.RuntimePlatform == "Android")
-            {
-                NavigationPage.SetHasBackButton(this, false);
-                ToolbarItems.Clear();
-            }
-        }
-
         async void ResetBetaClicked(object sender, EventArgs args)
         {
             if (!await UserDialogs.Instance.ConfirmAsync("Do you want to install the previous firmware release?"))

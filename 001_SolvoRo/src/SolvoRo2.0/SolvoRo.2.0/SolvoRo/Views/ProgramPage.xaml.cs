@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using SolvoRo.Communication;
 using SolvoRo.Controls;
 using SolvoRo.Converters;
-using SolvoRo.Dialogs;
 using SolvoRo.Helpers;
 using SolvoRo.Models;
 using SolvoRo.ViewModels;
@@ -52,11 +51,17 @@ namespace SolvoRo.Views
 			}
 			else if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
 			{
+				// Hide the back button on Android and clear the toolbar items, this will prevent users from navigating back
+				NavigationPage.SetHasBackButton(this, false);
+				ToolbarItems.Clear();
                 this.mainView.Layout(new Rectangle(0.0, 0.0, 360.0, 0.0));
                 ((NavigationPage)Application.Current.MainPage).BarBackgroundColor = Color.LightGray;
                 ((NavigationPage)Application.Current.MainPage).BarTextColor = Color.White;
                 ((NavigationPage)Application.Current.MainPage).Icon = "navbarimage72.png";
 			}
+
+			BindingContext = viewModel = new ProgramViewModel(this);
+			viewModel.ClearData(true);
 		}
 
         /// <summary>
@@ -518,7 +523,7 @@ namespace SolvoRo.Views
 				CornerRadius = 10,
 				Text = "\uF030",
 				FontSize = 20,
-				FontFamily = GetStaticResource<string>("FontAwesomeSolid"),
+				FontFamily = GetStaticResource<OnPlatform<string>>("FontAwesomeSolid"),
 				VerticalOptions = LayoutOptions.Center,
 				BackgroundColor = GetStaticResource<Color>("ButtonBgColor"),
 				TextColor = GetStaticResource<Color>("ButtonFgColor"),

@@ -460,8 +460,8 @@ namespace SolvoRo.ViewModels
 			if (await SolvoRo.Communication.Device.ConnectToWifi(ConnectedSsid, connectedPassword))
 			{
 				ConnectedSsid = SolvoRo.Communication.Device.Instance.DeviceInfos.ExternalSSID;
-				OnPropertyChanged(nameof(IsConnectedToNetwork));
-				OnPropertyChanged(nameof(IsNotConnectedToNetwork));
+				OnPropertyChanged(nameof(DeviceInfos.IsConnectedToNetwork));
+				OnPropertyChanged(nameof(DeviceInfos.IsNotConnectedToNetwork));
 			}
 		}
 

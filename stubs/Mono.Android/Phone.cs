@@ -47,12 +47,12 @@ namespace Android.StandIn
 
         public T Run<T>(Func<T> f) { T r = default; Send(_ => r = f(), null); return r; }
 
-        /// <summary>True when nothing is queued or running and no async operation is outstanding (or the user must act first).</summary>
-        public bool WaitForIdle(TimeSpan timeout, Func<bool> waitsForUser)
+        /// <summary>True when nothing is queued or running and settled(outstanding async operations) holds.</summary>
+        public bool WaitForIdle(TimeSpan timeout, Func<int, bool> settled)
         {
             var end = DateTime.UtcNow + timeout;
             lock (gate)
-                while (!(queue.Count == 0 && !busy && (operations <= 0 || waitsForUser())))
+                while (!(queue.Count == 0 && !busy && settled(operations)))
                 {
                     var left = end - DateTime.UtcNow;
                     if (left <= TimeSpan.Zero) return false;
@@ -250,8 +250,8 @@ namespace Android.StandIn
                 }
                 if (IsGranted(p) || !DeclaredPermissions.Contains(p)) { results[i] = IsGranted(p) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied; Ask(i + 1); return; }
                 var what = p switch { Manifest.Permission.AccessFineLocation => "access this device's location", Manifest.Permission.Camera => "take pictures and record video", _ => p };
-                Screen.Show(new Dialog(activity, null, $"Allow {activity.Attribute?.Label ?? PackageName} to {what}?", false,
-                    ("Allow", true, () => Answer(true)), ("Deny", false, () => Answer(false))));
+                Screen.Show(new Dialog(activity, null, $"Allow {activity.Attribute?.Label ?? PackageName} to {what}?", true,
+                    ("Allow", true, () => Answer(true)), ("Deny", false, () => Answer(false))) { Cancelled = () => Answer(false) });
             }
             Looper.Post(() => Ask(0));
         }
@@ -278,8 +278,10 @@ namespace Android.StandIn
             }
         }
 
-        /// <summary>Waits until the main thread has nothing to do and the app's async work is done (or a dialog waits on the user).</summary>
-        public bool WaitForIdle(TimeSpan? timeout = null) => Looper.WaitForIdle(timeout ?? TimeSpan.FromSeconds(60), () => Screen.WaitsForUser);
+        /// <summary>Waits until the main thread has nothing to do and the app's async work is done and no loading is shown,
+        /// or until what is shown waits on the user (a dialog, a picker, the scanner, another app's screen).</summary>
+        public bool WaitForIdle(TimeSpan? timeout = null) =>
+            Looper.WaitForIdle(timeout ?? TimeSpan.FromSeconds(60), operations => (operations <= 0 && Screen.Loading == null) || Screen.WaitsForUser);
 
         /// <summary>What the screen shows now, as printed after each command.</summary>
         public string ScreenText => Looper.Run(() => Screen.Render().Text.ToString());

@@ -39,8 +39,15 @@ namespace Android.StandIn
     public sealed class ScreenWriter
     {
         public readonly StringBuilder Text = new StringBuilder();
-        public readonly List<Control> Controls = new List<Control>();
+        public readonly List<Control> Controls;
         public int Indent;
+        public ScreenWriter() : this(new List<Control>()) { }
+        ScreenWriter(List<Control> controls) { Controls = controls; }
+        /// <summary>A writer for a part of a line: its controls are numbered on with this one's.</summary>
+        public ScreenWriter Nested() => new ScreenWriter(Controls);
+        public string[] Lines => Text.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).Where(l => l.Trim().Length > 0).ToArray();
+        /// <summary>Numbers a control whose text is printed by the caller.</summary>
+        public int Register(Control c) { Controls.Add(c); return Controls.Count; }
         public void Line(string text)
         {
             foreach (var l in (text ?? "").Replace("\r", "").Split('\n'))

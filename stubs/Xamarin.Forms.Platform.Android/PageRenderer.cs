@@ -59,12 +59,13 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             for (var p = page; p != null; p = (p as IPageContainer<Page>)?.CurrentPage)
             {
-                if (p is NavigationPage navigation && navigation.CurrentPage is Page top && NavigationPage.GetHasNavigationBar(top))
+                if (p is NavigationPage navigation && navigation.CurrentPage is Page top)
                 {
                     bool back = navigation.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(top);
-                    w.Line($"{(back ? "<- " : "")}# {top.Title}");
+                    if (back || !string.IsNullOrEmpty(top.Title))
+                        w.Line($"{(back ? "<- " : "")}# {top.Title}");
                     foreach (var item in top.ToolbarItems.ToList())
-                        w.Add($"({item.Text ?? item.IconImageSource?.ToString()})", new Control { Tap = item.Activate });
+                        w.Add($"({Glyph(item.Text)})", new Control { Tap = item.Activate });
                 }
                 else if (p is TabbedPage tabs)
                 {
@@ -78,9 +79,7 @@ namespace Xamarin.Forms.Platform.Android
             if (shownPage is ICameraPreview camera)
                 w.Add(camera.IsPreviewing ? "camera: point it at a code (type N <the code's text>)" : "camera: off (no camera permission)", new Control { Type = camera.Show });
             if (shownPage is ContentPage content && content.Content != null)
-                Draw(content.Content, w, false);
-            if (shownPage.IsBusy)
-                w.Line("(busy...)");
+                Draw(content.Content, w);
         }
 
         static bool Visible(Element e) => !(e is VisualElement v) || v.IsVisible;
@@ -101,10 +100,7 @@ namespace Xamarin.Forms.Platform.Android
             return null;
         }
 
-        bool Plain(Element e) => e is Label && TapOf(e) == null;
-
-        /// <summary>Draws a view; with onlyControls, plain texts are left out (they are already on a list row's line).</summary>
-        void Draw(Element e, ScreenWriter w, bool onlyControls)
+        void Draw(Element e, ScreenWriter w)
         {
             if (!Visible(e))
                 return;
@@ -115,7 +111,7 @@ namespace Xamarin.Forms.Platform.Android
                 case Label label:
                     if (tap != null)
                         w.Add(LabelText(label), new Control { Tap = tap });
-                    else if (!onlyControls && LabelText(label).Length > 0)
+                    else if (LabelText(label).Length > 0)
                         w.Line(LabelText(label));
                     break;
                 case Entry entry:
@@ -127,14 +123,14 @@ namespace Xamarin.Forms.Platform.Android
                     }
                     bool masked = native?.Control is EditText shownEdit ? !shownEdit.IsPasswordShown : entry.IsPassword;
                     var text = entry.Text ?? "";
-                    w.Add($"{entry.Placeholder ?? "text"}: [{(masked ? new string('*', text.Length) : text)}]{(enabled && !entry.IsReadOnly ? "" : " (read only)")}",
-                        new Control { Type = enabled && !entry.IsReadOnly ? t => { entry.Text = t; entry.SendCompleted(); } : (Action<string>)null });
+                    w.Add($"{entry.Placeholder ?? "text"}: [{(masked ? new string('*', text.Length) : text)}]{(enabled ? "" : " (read only)")}",
+                        new Control { Type = enabled ? t => { entry.Text = t; entry.SendCompleted(); } : (Action<string>)null });
                     break;
                 case Editor editor:
-                    w.Add($"{editor.Placeholder ?? "text"}: [{editor.Text}]", new Control { Type = enabled ? t => { editor.Text = t; editor.SendCompleted(); } : (Action<string>)null });
+                    w.Add($"{editor.Placeholder ?? "text"}: [{editor.Text}]", new Control { Type = enabled ? t => editor.Text = t : (Action<string>)null });
                     break;
                 case Button button:
-                    w.Add($"({button.Text})" + (enabled ? "" : " (disabled)"), new Control { Tap = enabled ? button.SendClicked : (Action)null });
+                    w.Add($"({Glyph(button.Text)})" + (enabled ? "" : " (disabled)"), new Control { Tap = enabled ? button.SendClicked : (Action)null });
                     break;
                 case Switch toggle:
                     w.Add($"switch: {(toggle.IsToggled ? "on" : "off")}" + (enabled ? "" : " (disabled)"), new Control { Toggle = enabled ? () => toggle.IsToggled = !toggle.IsToggled : (Action)null });
@@ -146,7 +142,7 @@ namespace Xamarin.Forms.Platform.Android
                     w.Line("    options: " + string.Join(" | ", options.Select((o, i) => $"{i + 1} {o}")));
                     break;
                 case DatePicker date:
-                    w.Add($"date: {date.Date.ToString(date.Format == "d" ? "yyyy-MM-dd" : date.Format, CultureInfo.InvariantCulture)}", new Control
+                    w.Add($"date: {date.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}", new Control
                     {
                         Type = enabled ? t =>
                         {
@@ -154,10 +150,6 @@ namespace Xamarin.Forms.Platform.Android
                                 date.Date = d < date.MinimumDate ? date.MinimumDate : d > date.MaximumDate ? date.MaximumDate : d;
                         } : (Action<string>)null
                     });
-                    break;
-                case ActivityIndicator indicator:
-                    if (indicator.IsRunning)
-                        w.Line("(working...)");
                     break;
                 case ProgressBar progress:
                     w.Line($"progress: {progress.Progress * 100:0}%");
@@ -176,24 +168,18 @@ namespace Xamarin.Forms.Platform.Android
                         w.Line(e.GetType().GetProperty("Chart")?.GetValue(e)?.ToString() ?? "(no chart)");
                         return;
                     }
-                    if (onlyControls)
-                    {
-                        foreach (var c in Children(e))
-                            Draw(c, w, true);
-                        return;
-                    }
-                    // children side by side (a grid row, a horizontal stack) share a line when they are plain texts
+                    // children side by side (a grid row, a horizontal stack) share a line when each takes one line
                     var groups = e is Grid ? Children(e).GroupBy(c => Grid.GetRow(c)).Select(g => g.ToList())
                         : e is StackLayout stack && stack.Orientation == StackOrientation.Horizontal ? new[] { Children(e).ToList() }
                         : Children(e).Select(c => new List<Element> { c });
                     foreach (var group in groups)
                     {
-                        var shown = group.Where(Visible).ToList();
-                        if (shown.Count > 1 && shown.All(Plain))
-                            w.Line(string.Join("  ", shown.Select(c => LabelText((Label)c)).Where(t => t.Length > 0)));
+                        var parts = group.Where(Visible).Select(c => { var part = w.Nested(); Draw(c, part); return part.Lines; }).ToList();
+                        if (parts.Count > 1 && parts.All(p => p.Length <= 1))
+                            w.Line(string.Join(" | ", parts.SelectMany(p => p).Select(l => l.Trim())));
                         else
-                            foreach (var c in shown)
-                                Draw(c, w, false);
+                            foreach (var line in parts.SelectMany(p => p))
+                                w.Line(line);
                     }
                     break;
             }
@@ -212,17 +198,19 @@ namespace Xamarin.Forms.Platform.Android
             {
                 int index = i;
                 var cell = cells[i];
-                string text = cell is TextCell textCell ? string.Join(" - ", new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t)))
-                    : cell is ViewCell viewCell && viewCell.View != null && Visible(viewCell.View) ? Texts(viewCell.View) : null;
-                if (text == null)
+                if (cell is ViewCell hidden && hidden.View != null && !Visible(hidden.View))
                     continue;
-                w.Add(text.Length > 0 ? text : "(row)", new Control { Tap = cell.IsEnabled && list.IsEnabled ? () => list.NotifyRowTapped(index, cell) : (Action)null });
+                var text = cell is TextCell textCell ? string.Join(" - ", new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t))) : "";
+                var row = new Control { Tap = cell.IsEnabled && list.IsEnabled ? () => list.NotifyRowTapped(index, cell) : (Action)null };
+                int number = w.Register(row);
                 if (cell is ViewCell withView && withView.View != null)
                 {
-                    w.Indent++;
-                    Draw(withView.View, w, true);
-                    w.Indent--;
+                    var part = w.Nested();
+                    Draw(withView.View, part);
+                    text = string.Join(" | ", part.Lines.Select(l => l.Trim()));
                 }
+                row.Label = text.Length > 0 ? text : "(row)";
+                w.Line($"[{number}] {row.Label}");
             }
             if (cells.Length == 0)
                 w.Line("(empty list)");
@@ -255,14 +243,13 @@ namespace Xamarin.Forms.Platform.Android
         // the icon font glyphs the app uses, as a text screen can show them; other private-use glyphs as their code
         static readonly Dictionary<char, string> Glyphs = new Dictionary<char, string>
         {
-            ['\uF0C8'] = "[ ]", ['\uF14A'] = "[x]", ['\uF030'] = "(camera)", ['\uF1EA'] = "(news)", ['\uF07C'] = "(folder)",
+            ['\uF0C8'] = "[ ]", ['\uF14A'] = "[x]", ['\uF030'] = "camera", ['\uF1EA'] = "news", ['\uF07C'] = "folder",
         };
 
-        static string LabelText(Label label)
-        {
-            var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.ToList().Select(s => s.Text)) : label.Text ?? "";
-            return string.Concat(text.Select(c => Glyphs.TryGetValue(c, out var g) ? g : c >= '\uE000' && c <= '\uF8FF' ? $"<{(int)c:x4}>" : c.ToString()));
-        }
+        static string LabelText(Label label) =>
+            Glyph(label.FormattedText != null ? string.Concat(label.FormattedText.Spans.ToList().Select(s => s.Text)) : label.Text);
+
+        static string Glyph(string text) => string.Concat((text ?? "").Select(c => Glyphs.TryGetValue(c, out var g) ? g : c >= '\uE000' && c <= '\uF8FF' ? $"<{(int)c:x4}>" : c.ToString()));
 
         /// <summary>The Android views of an element with effects; its platform effects are attached to them.</summary>
         Native NativeOf(Element e)

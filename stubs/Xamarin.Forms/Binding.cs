@@ -104,12 +104,17 @@ namespace Xamarin.Forms
 			if (Mode == BindingMode.OneTime || Mode == BindingMode.OneWayToSource)
 				return;
 			object current = source;
+			var weak = new WeakReference<BindingExpression>(this);
 			for (int i = 0; i < parts.Length && current != null; i++) {
 				if (current is INotifyPropertyChanged notifier) {
 					var name = parts[i];
-					PropertyChangedEventHandler handler = (s, e) => {
-						if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == name)
-							SourceChanged();
+					// the source holds the expression weakly, so long-lived sources (singletons) do not keep pages alive
+					PropertyChangedEventHandler handler = null;
+					handler = (s, e) => {
+						if (!weak.TryGetTarget(out var expression))
+							notifier.PropertyChanged -= handler;
+						else if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == name)
+							expression.SourceChanged();
 					};
 					notifier.PropertyChanged += handler;
 					subscriptions.Add((notifier, handler));

@@ -49,7 +49,6 @@ namespace Xamarin.Forms
 		public static BindableProperty TextColor<T>() => BindableProperty.Create("TextColor", typeof(Color), typeof(T), Color.Default);
 		public static BindableProperty FontSize<T>() => BindableProperty.Create("FontSize", typeof(double), typeof(T), 14d);
 		public static BindableProperty FontFamily<T>() => BindableProperty.Create("FontFamily", typeof(string), typeof(T), null);
-		public static BindableProperty FontAttributes<T>() => BindableProperty.Create("FontAttributes", typeof(FontAttributes), typeof(T), global::Xamarin.Forms.FontAttributes.None);
 	}
 
 	[ContentProperty(nameof(Text))]
@@ -64,7 +63,6 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty TextColorProperty = Props.TextColor<Label>();
 		public static readonly BindableProperty FontSizeProperty = Props.FontSize<Label>();
 		public static readonly BindableProperty FontFamilyProperty = Props.FontFamily<Label>();
-		public static readonly BindableProperty FontAttributesProperty = Props.FontAttributes<Label>();
 		public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
 		public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
 		public static readonly BindableProperty LineBreakModeProperty = BindableProperty.Create(nameof(LineBreakMode), typeof(LineBreakMode), typeof(Label), LineBreakMode.WordWrap);
@@ -75,7 +73,6 @@ namespace Xamarin.Forms
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
 		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
 		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-		public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
 		public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
 		public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
 		public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty); set => SetValue(LineBreakModeProperty, value); }
@@ -87,17 +84,13 @@ namespace Xamarin.Forms
 	{
 		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Span), "");
 		public static readonly BindableProperty TextColorProperty = Props.TextColor<Span>();
-		public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(Span), Color.Default);
 		public static readonly BindableProperty FontSizeProperty = Props.FontSize<Span>();
 		public static readonly BindableProperty FontFamilyProperty = Props.FontFamily<Span>();
-		public static readonly BindableProperty FontAttributesProperty = Props.FontAttributes<Span>();
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-		public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
 		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
 		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-		public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
 	}
 
 	[ContentProperty(nameof(Spans))]
@@ -114,15 +107,9 @@ namespace Xamarin.Forms
 
 	public abstract class InputView : View
 	{
-		public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(InputView), Keyboard.Default);
 		public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength), typeof(int), typeof(InputView), int.MaxValue);
-		public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly), typeof(bool), typeof(InputView), false);
-		public static readonly BindableProperty IsSpellCheckEnabledProperty = BindableProperty.Create(nameof(IsSpellCheckEnabled), typeof(bool), typeof(InputView), true);
 
-		public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
 		public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
-		public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
-		public bool IsSpellCheckEnabled { get => (bool)GetValue(IsSpellCheckEnabledProperty); set => SetValue(IsSpellCheckEnabledProperty, value); }
 
 		public event EventHandler<TextChangedEventArgs> TextChanged;
 
@@ -134,23 +121,15 @@ namespace Xamarin.Forms
 	{
 		public static readonly BindableProperty TextProperty = TextProp<Entry>();
 		public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(Entry), null);
-		public static readonly BindableProperty PlaceholderColorProperty = BindableProperty.Create(nameof(PlaceholderColor), typeof(Color), typeof(Entry), Color.Default);
 		public static readonly BindableProperty TextColorProperty = Props.TextColor<Entry>();
-		public static readonly BindableProperty FontSizeProperty = Props.FontSize<Entry>();
-		public static readonly BindableProperty FontFamilyProperty = Props.FontFamily<Entry>();
 		public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create(nameof(IsPassword), typeof(bool), typeof(Entry), false);
 		public static readonly BindableProperty IsTextPredictionEnabledProperty = BindableProperty.Create(nameof(IsTextPredictionEnabled), typeof(bool), typeof(Entry), true);
-		public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Entry), TextAlignment.Start);
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
-		public Color PlaceholderColor { get => (Color)GetValue(PlaceholderColorProperty); set => SetValue(PlaceholderColorProperty, value); }
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
 		public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
 		public bool IsTextPredictionEnabled { get => (bool)GetValue(IsTextPredictionEnabledProperty); set => SetValue(IsTextPredictionEnabledProperty, value); }
-		public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
 
 		public event EventHandler Completed;
 
@@ -167,26 +146,16 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty TextProperty = TextProp<Editor>();
 		public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(Editor), null);
 		public static readonly BindableProperty TextColorProperty = Props.TextColor<Editor>();
-		public static readonly BindableProperty FontSizeProperty = Props.FontSize<Editor>();
-		public static readonly BindableProperty FontFamilyProperty = Props.FontFamily<Editor>();
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-
-		public event EventHandler Completed;
-		public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
 	}
 
 	public class Picker : View
 	{
 		public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Picker), null);
-		public static readonly BindableProperty TitleColorProperty = BindableProperty.Create(nameof(TitleColor), typeof(Color), typeof(Picker), Color.Default);
 		public static readonly BindableProperty TextColorProperty = Props.TextColor<Picker>();
-		public static readonly BindableProperty FontSizeProperty = Props.FontSize<Picker>();
-		public static readonly BindableProperty FontFamilyProperty = Props.FontFamily<Picker>();
 		public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IList), typeof(Picker), null,
 			propertyChanged: (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
 		public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
@@ -210,10 +179,7 @@ namespace Xamarin.Forms
 		}
 
 		public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-		public Color TitleColor { get => (Color)GetValue(TitleColorProperty); set => SetValue(TitleColorProperty, value); }
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
 		public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
 		public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
 		public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
@@ -288,7 +254,6 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty TextColorProperty = Props.TextColor<Button>();
 		public static readonly BindableProperty FontSizeProperty = Props.FontSize<Button>();
 		public static readonly BindableProperty FontFamilyProperty = Props.FontFamily<Button>();
-		public static readonly BindableProperty FontAttributesProperty = Props.FontAttributes<Button>();
 		public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Button), Color.Default);
 		public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(Button), -1d);
 		public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
@@ -303,7 +268,6 @@ namespace Xamarin.Forms
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
 		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
 		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-		public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
 		public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
 		public double BorderWidth { get => (double)GetValue(BorderWidthProperty); set => SetValue(BorderWidthProperty, value); }
 		public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
@@ -315,8 +279,6 @@ namespace Xamarin.Forms
 		public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
 
 		public event EventHandler Clicked;
-		public event EventHandler Pressed;
-		public event EventHandler Released;
 
 		protected override bool IsEnabledCore => Command?.CanExecute(CommandParameter) ?? true;
 
@@ -336,10 +298,8 @@ namespace Xamarin.Forms
 		{
 			if (!IsEnabled)
 				return;
-			Pressed?.Invoke(this, EventArgs.Empty);
 			Command?.Execute(CommandParameter);
 			Clicked?.Invoke(this, EventArgs.Empty);
-			Released?.Invoke(this, EventArgs.Empty);
 		}
 	}
 
@@ -381,47 +341,28 @@ namespace Xamarin.Forms
 		public Color ProgressColor { get => (Color)GetValue(ProgressColorProperty); set => SetValue(ProgressColorProperty, value); }
 	}
 
-	public class ActivityIndicator : View
-	{
-		public static readonly BindableProperty IsRunningProperty = BindableProperty.Create(nameof(IsRunning), typeof(bool), typeof(ActivityIndicator), false);
-		public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(ActivityIndicator), Color.Default);
-
-		public bool IsRunning { get => (bool)GetValue(IsRunningProperty); set => SetValue(IsRunningProperty, value); }
-		public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
-	}
-
 	public class Switch : View
 	{
 		public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
 			propertyChanged: (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-		public static readonly BindableProperty OnColorProperty = BindableProperty.Create(nameof(OnColor), typeof(Color), typeof(Switch), Color.Default);
 
 		public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
-		public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
 
 		public event EventHandler<ToggledEventArgs> Toggled;
 	}
 
 	public class DatePicker : View
 	{
-		public static readonly BindableProperty FormatProperty = BindableProperty.Create(nameof(Format), typeof(string), typeof(DatePicker), "d");
 		public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), default(DateTime), BindingMode.TwoWay,
 			coerceValue: (b, v) => ((DateTime)v).Date,
 			propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)),
 			defaultValueCreator: b => DateTime.Today);
 		public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create(nameof(MinimumDate), typeof(DateTime), typeof(DatePicker), new DateTime(1900, 1, 1));
 		public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create(nameof(MaximumDate), typeof(DateTime), typeof(DatePicker), new DateTime(2100, 12, 31));
-		public static readonly BindableProperty TextColorProperty = Props.TextColor<DatePicker>();
-		public static readonly BindableProperty FontSizeProperty = Props.FontSize<DatePicker>();
-		public static readonly BindableProperty FontFamilyProperty = Props.FontFamily<DatePicker>();
 
-		public string Format { get => (string)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
 		public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
 		public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
 		public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
-		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-		public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-		public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
 
 		public event EventHandler<DateChangedEventArgs> DateSelected;
 	}
@@ -457,14 +398,10 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(ToolbarItem), null);
 		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ToolbarItem), null);
 		public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ToolbarItem), null);
-		public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(ToolbarItem), null);
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
 		public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-		public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-		public ToolbarItemOrder Order { get; set; }
-		public int Priority { get; set; }
 
 		public event EventHandler Clicked;
 

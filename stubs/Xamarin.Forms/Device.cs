@@ -23,7 +23,6 @@ namespace Xamarin.Forms
 	{
 		public const string iOS = "iOS";
 		public const string Android = "Android";
-		public const string UWP = "UWP";
 
 		static readonly HashSet<Timer> timers = new HashSet<Timer>();
 

@@ -17,7 +17,6 @@ namespace Xamarin.Forms
 		ObservableCollection<Effect> effects;
 
 		public string StyleId { get; set; }
-		public string AutomationId { get; set; }
 
 		public Element Parent
 		{
@@ -61,22 +60,14 @@ namespace Xamarin.Forms
 			}
 		}
 
-		public event EventHandler<ElementEventArgs> ChildAdded;
-		public event EventHandler<ElementEventArgs> ChildRemoved;
-
 		protected virtual void OnParentSet() { }
 
-		protected virtual void OnChildAdded(Element child)
-		{
-			child.Parent = this;
-			ChildAdded?.Invoke(this, new ElementEventArgs(child));
-		}
+		protected virtual void OnChildAdded(Element child) => child.Parent = this;
 
 		protected virtual void OnChildRemoved(Element child)
 		{
 			if (child.Parent == this)
 				child.Parent = null;
-			ChildRemoved?.Invoke(this, new ElementEventArgs(child));
 		}
 
 		// logical = part of LogicalChildren; otherwise only parented (gesture recognizers, spans, toolbar items, cells).
@@ -147,12 +138,6 @@ namespace Xamarin.Forms
 		}
 	}
 
-	public class ElementEventArgs : EventArgs
-	{
-		public ElementEventArgs(Element element) { Element = element; }
-		public Element Element { get; }
-	}
-
 	public class FocusEventArgs : EventArgs
 	{
 		public FocusEventArgs(VisualElement visualElement, bool isFocused)
@@ -186,8 +171,6 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
 		public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
 		public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
-		public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
-		public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
 		public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
 		public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
 			propertyChanged: (b, o, n) => ((Style)n)?.ApplyTo(b));
@@ -200,8 +183,6 @@ namespace Xamarin.Forms
 		public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
 		public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
 		public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
-		public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
-		public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
 		public bool IsFocused => (bool)GetValue(IsFocusedProperty);
 		public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
 		public IVisual Visual { get => (IVisual)GetValue(VisualProperty); set => SetValue(VisualProperty, value); }

@@ -70,15 +70,11 @@ namespace Xamarin.Forms
 	{
 		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell), null);
 		public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCell), null);
-		public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TextCell), Color.Default);
-		public static readonly BindableProperty DetailColorProperty = BindableProperty.Create(nameof(DetailColor), typeof(Color), typeof(TextCell), Color.Default);
 		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TextCell), null);
 		public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TextCell), null);
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
-		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-		public Color DetailColor { get => (Color)GetValue(DetailColorProperty); set => SetValue(DetailColorProperty, value); }
 		public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
 		public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
 
@@ -102,9 +98,7 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
 		public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView), null);
 		public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
-		public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
 		public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView), SeparatorVisibility.Default);
-		public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
 
 		readonly ObservableCollection<Cell> cells = new ObservableCollection<Cell>();
 		readonly List<object> items = new List<object>();
@@ -124,9 +118,7 @@ namespace Xamarin.Forms
 		public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
 		public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
 		public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
-		public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
 		public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
-		public Color SeparatorColor { get => (Color)GetValue(SeparatorColorProperty); set => SetValue(SeparatorColorProperty, value); }
 		public ListViewCachingStrategy CachingStrategy { get; set; }
 
 		// The realized cells, one per item of ItemsSource (BindingContext = the item), in step with the collection.
@@ -134,7 +126,6 @@ namespace Xamarin.Forms
 
 		public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 		public event EventHandler<ItemTappedEventArgs> ItemTapped;
-		public event EventHandler Refreshing;
 
 		bool RefreshAllowed => IsPullToRefreshEnabled && (RefreshCommand?.CanExecute(null) ?? true);
 
@@ -144,7 +135,6 @@ namespace Xamarin.Forms
 			if (!RefreshAllowed)
 				return;
 			SetValueCore(IsRefreshingProperty, true, SetFlags.None);
-			Refreshing?.Invoke(this, EventArgs.Empty);
 			RefreshCommand?.Execute(null);
 		}
 

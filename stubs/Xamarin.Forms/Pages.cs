@@ -55,7 +55,6 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
 		public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
 		public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
-		public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
 
 		bool hasAppeared;
 		INavigation navigation;
@@ -77,7 +76,6 @@ namespace Xamarin.Forms
 		[Obsolete("Use IconImageSource")]
 		public FileImageSource Icon { get => IconImageSource as FileImageSource; set => IconImageSource = value; }
 		public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-		public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
 		public IList<ToolbarItem> ToolbarItems { get; }
 		public INavigation Navigation => navigation ??= new NavigationProxy(this);
 
@@ -129,7 +127,6 @@ namespace Xamarin.Forms
 	public class NavigationPage : Page, IPageContainer<Page>
 	{
 		public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-		public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
 		public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(NavigationPage), null);
 		public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
 		public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
@@ -142,8 +139,6 @@ namespace Xamarin.Forms
 
 		public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
 		public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-		public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-		public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
 		public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
 		public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
 
@@ -152,9 +147,6 @@ namespace Xamarin.Forms
 		public Page CurrentPage => (Page)GetValue(CurrentPageProperty);
 		public Page RootPage { get { lock (stack) return stack.FirstOrDefault(); } }
 		internal IReadOnlyList<Page> Stack { get { lock (stack) return stack.ToList(); } }
-
-		public event EventHandler<NavigationEventArgs> Pushed;
-		public event EventHandler<NavigationEventArgs> Popped;
 
 		void PushPage(Page page)
 		{
@@ -174,7 +166,6 @@ namespace Xamarin.Forms
 				old?.SendDisappearing();
 				page.SendAppearing();
 			}
-			Pushed?.Invoke(this, new NavigationEventArgs(page));
 			return Task.CompletedTask;
 		}
 
@@ -195,16 +186,28 @@ namespace Xamarin.Forms
 				CurrentPage.SendAppearing();
 			}
 			RemoveChild(page);
-			Popped?.Invoke(this, new NavigationEventArgs(page));
 			return Task.FromResult(page);
 		}
 
 		public Task PopToRootAsync() => PopToRootAsync(true);
 
-		public async Task PopToRootAsync(bool animated)
+		public Task PopToRootAsync(bool animated)
 		{
-			while (Stack.Count > 1)
-				await PopAsync(animated);
+			List<Page> removed;
+			lock (stack) {
+				removed = stack.Skip(1).ToList();
+				stack.RemoveRange(1, removed.Count);
+			}
+			if (removed.Count == 0)
+				return Task.CompletedTask;
+			SetValue(CurrentPageProperty, RootPage);
+			if (HasAppeared) {
+				removed.Last().SendDisappearing();
+				RootPage.SendAppearing();
+			}
+			foreach (var page in removed)
+				RemoveChild(page);
+			return Task.CompletedTask;
 		}
 
 		public void RemovePage(Page page)
@@ -229,12 +232,6 @@ namespace Xamarin.Forms
 			}
 			return base.OnBackButtonPressed();
 		}
-	}
-
-	public class NavigationEventArgs : EventArgs
-	{
-		public NavigationEventArgs(Page page) { Page = page; }
-		public Page Page { get; }
 	}
 
 	[ContentProperty(nameof(Children))]
@@ -295,11 +292,17 @@ namespace Xamarin.Forms
 				if (mainPage == value)
 					return;
 				OnPropertyChanging();
-				if (mainPage != null)
-					RemoveChild(mainPage);
+				var old = mainPage;
+				if (old != null)
+					RemoveChild(old);
 				mainPage = value;
 				if (value != null)
 					AddChild(value);
+				// a page replacing the one on screen goes on screen
+				if (old != null && old.HasAppeared) {
+					old.SendDisappearing();
+					value?.SendAppearing();
+				}
 				OnPropertyChanged();
 			}
 		}

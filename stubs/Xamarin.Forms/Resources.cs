@@ -90,13 +90,6 @@ namespace Xamarin.Forms
 
 	public static class VisualStateManager
 	{
-		public class CommonStates
-		{
-			public const string Normal = "Normal";
-			public const string Disabled = "Disabled";
-			public const string Focused = "Focused";
-		}
-
 		public static readonly BindableProperty VisualStateGroupsProperty = BindableProperty.CreateAttached("VisualStateGroups",
 			typeof(VisualStateGroupList), typeof(VisualElement), null, defaultValueCreator: b => new VisualStateGroupList());
 
@@ -105,21 +98,6 @@ namespace Xamarin.Forms
 
 		public static void SetVisualStateGroups(VisualElement visualElement, VisualStateGroupList value)
 			=> visualElement.SetValue(VisualStateGroupsProperty, value);
-
-		public static bool GoToState(VisualElement visualElement, string name)
-		{
-			foreach (var group in GetVisualStateGroups(visualElement)) {
-				var state = group.States.FirstOrDefault(s => s.Name == name);
-				if (state == null)
-					continue;
-				group.CurrentState = state;
-				foreach (var setter in state.Setters)
-					if (setter.Property != null)
-						visualElement.SetValueCore(setter.Property, setter.Value, BindableObject.SetFlags.FromStyle);
-				return true;
-			}
-			return false;
-		}
 	}
 
 	public class VisualStateGroupList : Collection<VisualStateGroup> { }
@@ -130,7 +108,6 @@ namespace Xamarin.Forms
 		public string Name { get; set; }
 		public Type TargetType { get; set; }
 		public IList<VisualState> States { get; } = new List<VisualState>();
-		public VisualState CurrentState { get; internal set; }
 	}
 
 	[ContentProperty(nameof(Setters))]

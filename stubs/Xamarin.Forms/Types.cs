@@ -10,11 +10,8 @@ namespace Xamarin.Forms
 	public enum GridUnitType { Absolute, Star, Auto }
 	public enum LayoutAlignment { Start, Center, End, Fill }
 	public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
-	[Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
 	public enum SeparatorVisibility { Default, None }
 	public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
-	public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
-	public enum ToolbarItemOrder { Default, Primary, Secondary }
 
 	public struct Color : IEquatable<Color>
 	{
@@ -185,26 +182,6 @@ namespace Xamarin.Forms
 		public double Width { get; set; }
 		public double Height { get; set; }
 		public override string ToString() => $"{{X={X} Y={Y} Width={Width} Height={Height}}}";
-	}
-
-	[Flags]
-	public enum KeyboardFlags { None = 0, CapitalizeSentence = 1, Spellcheck = 2, Suggestions = 4, CapitalizeWord = 8, CapitalizeCharacter = 16, CapitalizeNone = 32, All = -1 }
-
-	public class Keyboard
-	{
-		readonly string name;
-		Keyboard(string name) { this.name = name; }
-
-		public static Keyboard Default { get; } = new Keyboard("Default");
-		public static Keyboard Plain { get; } = new Keyboard("Plain");
-		public static Keyboard Text { get; } = new Keyboard("Text");
-		public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-		public static Keyboard Email { get; } = new Keyboard("Email");
-		public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-		public static Keyboard Url { get; } = new Keyboard("Url");
-		public static Keyboard Chat { get; } = new Keyboard("Chat");
-		public static Keyboard Create(KeyboardFlags flags) => new Keyboard("Custom:" + flags);
-		public override string ToString() => name;
 	}
 }
 

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Xml;
 using System.Xml.Linq;
 using Xamarin.Forms.Internals;
@@ -99,8 +100,9 @@ namespace Xamarin.Forms.Xaml
 				else
 					obj = Activator.CreateInstance(type);
 			}
-			catch (TargetInvocationException e) {
-				throw Error(element, $"Creating {type.Name} failed: {e.InnerException?.Message}", e.InnerException);
+			catch (TargetInvocationException e) when (e.InnerException != null) {
+				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				throw;
 			}
 			Populate(obj, element);
 			return obj;
@@ -140,6 +142,9 @@ namespace Xamarin.Forms.Xaml
 							WireEvent(obj, evt, attribute.Value, attribute);
 						else
 							SetMember(obj, local, Evaluate(attribute.Value, element), element);
+					}
+					catch (TargetInvocationException e) when (e.InnerException != null) {
+						ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 					}
 					catch (Exception e) when (!(e is XamlParseException)) {
 						throw Error(attribute, $"Cannot set {local}=\"{attribute.Value}\" on {obj.GetType().Name}: {e.Message}", e);

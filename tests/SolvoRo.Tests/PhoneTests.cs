@@ -1,0 +1,30 @@
+using Xunit;
+
+namespace SolvoRo.Tests
+{
+    /// <summary>The user opens the app.</summary>
+    public class PhoneTests
+    {
+        [Fact]
+        public void SplashThenMainActivityShowTheLoginPage()
+        {
+            using var run = new AppRun();
+            run.Phone.Launch(typeof(SolvoRo.Droid.SplashActivity).Assembly);
+            run.Phone.WaitForIdle();
+            Assert.Contains("Version 1.0", run.Screen);
+            Assert.Contains("EXAMPLE WORKS LTD", run.Screen);
+
+            run.WaitFor("Username");
+            Assert.IsType<SolvoRo.Droid.MainActivity>(run.Phone.Looper.Run(() => run.Phone.ForegroundActivity));
+            var screen = run.Screen;
+            Assert.Contains("Password", screen);
+            Assert.Contains("[ ] Save credentials", screen);
+            Assert.Contains("(LOGIN)", screen);
+            Assert.Contains("(SKIP)", screen);
+
+            run.Do("type 1 technician").Do("tap Save credentials");
+            Assert.Contains("[technician]", run.Screen);
+            Assert.Contains("[x] Save credentials", run.Screen);
+        }
+    }
+}

@@ -233,13 +233,23 @@ namespace Android.StandIn
         /// <summary>The phone remembers what the user granted to the app.</summary>
         string PermissionsFile => Path.Combine(Directory.CreateDirectory(Path.Combine(Storage, "data")).FullName, PackageName + ".permissions");
 
-        /// <summary>Shows the system permission prompt for each permission not yet granted, then reports all answers.</summary>
+        /// <summary>Shows the system permission prompt for each permission not yet granted, then reports all answers.
+        /// The prompt is another activity on top: the app's activity is paused meanwhile and resumed after the answers.</summary>
         internal void RequestPermissions(Activity activity, string[] permissions, int requestCode)
         {
             var results = new Android.Content.PM.Permission[permissions.Length];
+            bool paused = false;
             void Ask(int i)
             {
-                if (i == permissions.Length) { Looper.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, results)); return; }
+                if (i == permissions.Length)
+                {
+                    Looper.Post(() =>
+                    {
+                        activity.OnRequestPermissionsResult(requestCode, permissions, results);
+                        if (paused && activity == ForegroundActivity) activity.Call(Lifecycle.Resume);
+                    });
+                    return;
+                }
                 var p = permissions[i];
                 void Answer(bool allow)
                 {
@@ -249,6 +259,7 @@ namespace Android.StandIn
                     Ask(i + 1);
                 }
                 if (IsGranted(p) || !DeclaredPermissions.Contains(p)) { results[i] = IsGranted(p) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied; Ask(i + 1); return; }
+                if (!paused && activity == ForegroundActivity) { paused = true; activity.Call(Lifecycle.Pause); }
                 var what = p switch { Manifest.Permission.AccessFineLocation => "access this device's location", Manifest.Permission.Camera => "take pictures and record video", _ => p };
                 Screen.Show(new Dialog(activity, null, $"Allow {activity.Attribute?.Label ?? PackageName} to {what}?", true,
                     ("Allow", true, () => Answer(true)), ("Deny", false, () => Answer(false))) { Cancelled = () => Answer(false) });

@@ -27,6 +27,8 @@ namespace Android.StandIn
     public sealed class Control
     {
         public string Label;
+        /// <summary>The text the user names it by (a button's text, a tab's title); the label when null.</summary>
+        public string Name;
         public Action Tap, Toggle, Scroll;
         public Action<string> Type;
         /// <summary>Picks by the option's text or its 1-based number.</summary>
@@ -199,8 +201,11 @@ namespace Android.StandIn
             Control ctl = null;
             if (int.TryParse(arg, out int n)) ctl = n >= 1 && n <= controls.Count ? controls[n - 1] : null;
             else if (arg.Length > 0)
-                ctl = controls.FirstOrDefault(c => Clean(c.Label).Equals(arg, StringComparison.OrdinalIgnoreCase))
-                   ?? controls.FirstOrDefault(c => Clean(c.Label).IndexOf(arg, StringComparison.OrdinalIgnoreCase) >= 0);
+                ctl = new Func<Control, bool>[]
+                {
+                    c => Clean(c.Name).Equals(arg, StringComparison.OrdinalIgnoreCase), c => Clean(c.Label).Equals(arg, StringComparison.OrdinalIgnoreCase),
+                    c => Clean(c.Name).IndexOf(arg, StringComparison.OrdinalIgnoreCase) >= 0, c => Clean(c.Label).IndexOf(arg, StringComparison.OrdinalIgnoreCase) >= 0,
+                }.Select(match => controls.FirstOrDefault(match)).FirstOrDefault(c => c != null);
             if (ctl == null)
             {
                 var byName = controls.FirstOrDefault(c => c.Answer != null && Clean(c.Label).Equals(verb + (rest.Length > 0 ? " " + rest : ""), StringComparison.OrdinalIgnoreCase));

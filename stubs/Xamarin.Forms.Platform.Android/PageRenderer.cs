@@ -65,12 +65,12 @@ namespace Xamarin.Forms.Platform.Android
                     if (back || !string.IsNullOrEmpty(top.Title))
                         w.Line($"{(back ? "<- " : "")}# {top.Title}");
                     foreach (var item in top.ToolbarItems.ToList())
-                        w.Add($"({Glyph(item.Text)})", new Control { Tap = item.Activate });
+                        w.Add($"({Glyph(item.Text)})", new Control { Name = item.Text, Tap = item.Activate });
                 }
                 else if (p is TabbedPage tabs)
                 {
                     foreach (var tab in tabs.Children.ToList())
-                        w.Add($"{(tab == tabs.CurrentPage ? "*" : " ")}tab {tab.Title}", new Control { Tap = () => tabs.CurrentPage = tab });
+                        w.Add($"{(tab == tabs.CurrentPage ? "*" : " ")}tab {tab.Title}", new Control { Name = tab.Title, Tap = () => tabs.CurrentPage = tab });
                 }
                 else if (!(p is IPageContainer<Page>) && !(p.Parent is NavigationPage) && !string.IsNullOrEmpty(p.Title))
                     w.Line("# " + p.Title);
@@ -124,13 +124,13 @@ namespace Xamarin.Forms.Platform.Android
                     bool masked = native?.Control is EditText shownEdit ? !shownEdit.IsPasswordShown : entry.IsPassword;
                     var text = entry.Text ?? "";
                     w.Add($"{entry.Placeholder ?? "text"}: [{(masked ? new string('*', text.Length) : text)}]{(enabled ? "" : " (read only)")}",
-                        new Control { Type = enabled ? t => { entry.Text = t; entry.SendCompleted(); } : (Action<string>)null });
+                        new Control { Name = entry.Placeholder, Type = enabled ? t => { entry.Text = t; entry.SendCompleted(); } : (Action<string>)null });
                     break;
                 case Editor editor:
                     w.Add($"{editor.Placeholder ?? "text"}: [{editor.Text}]", new Control { Type = enabled ? t => editor.Text = t : (Action<string>)null });
                     break;
                 case Button button:
-                    w.Add($"({Glyph(button.Text)})" + (enabled ? "" : " (disabled)"), new Control { Tap = enabled ? button.SendClicked : (Action)null });
+                    w.Add($"({Glyph(button.Text)})" + (enabled ? "" : " (disabled)"), new Control { Name = Glyph(button.Text), Tap = enabled ? button.SendClicked : (Action)null });
                     break;
                 case Switch toggle:
                     w.Add($"switch: {(toggle.IsToggled ? "on" : "off")}" + (enabled ? "" : " (disabled)"), new Control { Toggle = enabled ? () => toggle.IsToggled = !toggle.IsToggled : (Action)null });

@@ -25,6 +25,10 @@ namespace SolvoRo.Tests
             run.Do("type 1 technician").Do("tap Save credentials");
             Assert.Contains("[technician]", run.Screen);
             Assert.Contains("[x] Save credentials", run.Screen);
+            // the page made its view model from XAML, and the entry's binding wrote into it
+            var model = run.Phone.Looper.Run(() => (SolvoRo.ViewModels.LoginViewModel)Xamarin.Forms.Application.Current.MainPage.BindingContext);
+            Assert.Equal("technician", model.Username);
+            Assert.True(model.SaveCredentials);
         }
     }
 }

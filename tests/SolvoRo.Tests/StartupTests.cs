@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Xamarin.Forms;
 using Xunit;
 using Device = SolvoRo.Communication.Device;
 
@@ -29,6 +30,11 @@ namespace SolvoRo.Tests
             run.Controller.Data.Realtime.First(r => r.Name == "S1_NTC").Value += 10;
             run.WaitFor(run.Controller.Now.ToString("dd-MM-yyyy"), 30);
             Assert.True(Device.Instance.ColdRoomMainValue > coldRoom + 5);
+
+            // the navigation bar takes App.xaml's colours; the SSID tile's Tapped handler opens Wi-Fi settings
+            var bar = run.Phone.Looper.Run(() => ((NavigationPage)Application.Current.MainPage).BarBackgroundColor);
+            Assert.Equal(Color.FromHex("#0072CE"), bar);
+            run.Do("tap SSID SELECTION").WaitFor("Wi-Fi settings");
         }
 
         [Fact]

@@ -2,7 +2,6 @@
 // would, and passes the console to the phone's screen: one command a line from standard input (typed or piped),
 // the screen printed after each, until quit or the end of the input.
 using System;
-using System.Threading;
 using Android.StandIn;
 
 var phone = new Phone();
@@ -15,10 +14,7 @@ void Print(string message = "")
 }
 Print();
 // the splash screen stays for its own time, then hands over to the app's main screen
-phone.WaitForIdle();
-var splash = phone.Looper.Run(() => phone.ForegroundActivity);
-for (int i = 0; i < 100 && phone.Looper.Run(() => phone.ForegroundActivity) == splash; i++)
-    Thread.Sleep(100);
+phone.WaitUntil(() => !(phone.ForegroundActivity is SolvoRo.Droid.SplashActivity), TimeSpan.FromSeconds(10));
 Print();
 Console.WriteLine("commands: tap N|text, type N text, toggle N, pick N option, scroll N, back, ok, cancel, wifi ssid [password], pause, resume, wait N, quit");
 string line;

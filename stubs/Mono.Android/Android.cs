@@ -342,7 +342,6 @@ namespace Android.App
                 case Lifecycle.Stop: OnStop(); break;
                 case Lifecycle.Destroy: OnDestroy(); break;
             }
-            Phone.Current.Screen.Update();
         }
 
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState) { }

@@ -19,11 +19,13 @@ namespace Android.StandIn
         readonly object gate = new object();
         readonly Thread thread;
         readonly Action<Exception> crash;
+        readonly Action afterEach;
         int operations; bool busy, stopped;
 
-        internal Looper(Action<Exception> crash)
+        internal Looper(Action<Exception> crash, Action afterEach)
         {
             this.crash = crash;
+            this.afterEach = afterEach;
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
             thread.Start();
         }
@@ -76,7 +78,7 @@ namespace Android.StandIn
                     item = queue.Dequeue();
                     busy = true;
                 }
-                try { item.d(item.s); }
+                try { item.d(item.s); afterEach(); }
                 catch (Exception e) { crash(e); }
                 finally { lock (gate) { busy = false; Monitor.PulseAll(gate); } }
             }
@@ -131,7 +133,7 @@ namespace Android.StandIn
             Current?.Dispose();
             Current = this;
             Screen = new Screen(this);
-            Looper = new Looper(Crash);
+            Looper = new Looper(Crash, Screen.Update);
         }
 
         void Crash(Exception e)
@@ -293,6 +295,18 @@ namespace Android.StandIn
         /// or until what is shown waits on the user (a dialog, a picker, the scanner, another app's screen).</summary>
         public bool WaitForIdle(TimeSpan? timeout = null) =>
             Looper.WaitForIdle(timeout ?? TimeSpan.FromSeconds(60), operations => (operations <= 0 && Screen.Loading == null) || Screen.WaitsForUser);
+
+        /// <summary>Waits until the condition (checked on the main thread) holds, then for idle; e.g. for the splash screen to hand over.</summary>
+        public bool WaitUntil(Func<bool> condition, TimeSpan? timeout = null)
+        {
+            var end = DateTime.UtcNow + (timeout ?? TimeSpan.FromSeconds(60));
+            while (!Looper.Run(condition))
+            {
+                if (DateTime.UtcNow > end) return false;
+                Thread.Sleep(50);
+            }
+            return WaitForIdle(end > DateTime.UtcNow ? end - DateTime.UtcNow : TimeSpan.Zero);
+        }
 
         /// <summary>What the screen shows now, as printed after each command.</summary>
         public string ScreenText => Looper.Run(() => Screen.Render().Text.ToString());

@@ -31,7 +31,7 @@ namespace Android.StandIn
         public string Name;
         public Action Tap, Toggle, Scroll;
         public Action<string> Type;
-        /// <summary>Picks by the option's text or its 1-based number.</summary>
+        /// <summary>Picks by the option's text, its numeric value, or its 1-based number.</summary>
         public List<string> Options;
         public Action<int> Pick;
         /// <summary>Answers ok/yes (true) or cancel/no (false) in a dialog.</summary>
@@ -120,10 +120,9 @@ namespace Android.StandIn
         {
             overlays.Add(part);
             lock (phone.Shown) phone.Shown.Add(part.ToString());
-            Update();
         });
 
-        public void Close(ScreenPart part) => OnMain(() => { overlays.Remove(part); Update(); });
+        public void Close(ScreenPart part) => OnMain(() => overlays.Remove(part));
         public void ShowLoading(string text) => OnMain(() => { loading = text ?? ""; lock (phone.Shown) phone.Shown.Add("loading: " + text); });
         public void HideLoading() => OnMain(() => loading = null);
         public void ShowToast(string text, TimeSpan duration, bool top) => OnMain(() =>
@@ -132,20 +131,20 @@ namespace Android.StandIn
             lock (phone.Shown) phone.Shown.Add("toast: " + text);
         });
 
-        void OnMain(Action a) { if (phone.Looper.IsMainThread) a(); else phone.Looper.Post(a); }
+        // always queued, so that changes from any thread keep their order (a loading shown from a timer, hidden on the main thread)
+        void OnMain(Action a) => phone.Looper.Post(a);
 
         ScreenPart Content => phone.ForegroundActivity?.Content ?? (phone.InBackground ? Home : null);
         IEnumerable<ScreenPart> Visible => overlays.Where(o => !(o is Dialog d) || d.Owner == null || d.Owner == phone.ForegroundActivity);
         ScreenPart TopModal => Visible.LastOrDefault(o => o.Modal);
 
-        /// <summary>Recomputes whether the screen waits on the user; called by whoever changes what is shown.</summary>
+        /// <summary>Recomputes whether the screen waits on the user; the looper calls it after each piece of work.</summary>
         public void Update() => waitsForUser = TopModal != null || (Content?.WaitsForUser ?? false);
 
         static readonly ScreenPart Home = new TextPart("Home screen: the app is in the background (type resume to return)");
 
         public ScreenWriter Render()
         {
-            Update();
             var w = new ScreenWriter();
             var a = phone.ForegroundActivity;
             var status = $"wifi: {phone.Wifi ?? "none"} | mobile data: {(phone.Internet ? "on" : "off")}" + (phone.WakeLocksHeld > 0 ? " | screen kept on" : "");
@@ -205,7 +204,7 @@ namespace Android.StandIn
                 {
                     c => Clean(c.Name).Equals(arg, StringComparison.OrdinalIgnoreCase), c => Clean(c.Label).Equals(arg, StringComparison.OrdinalIgnoreCase),
                     c => Clean(c.Name).IndexOf(arg, StringComparison.OrdinalIgnoreCase) >= 0, c => Clean(c.Label).IndexOf(arg, StringComparison.OrdinalIgnoreCase) >= 0,
-                }.Select(match => controls.FirstOrDefault(match)).FirstOrDefault(c => c != null);
+                }.Select(match => controls.FirstOrDefault(c => Can(c, verb) && match(c))).FirstOrDefault(c => c != null);
             if (ctl == null)
             {
                 var byName = controls.FirstOrDefault(c => c.Answer != null && Clean(c.Label).Equals(verb + (rest.Length > 0 ? " " + rest : ""), StringComparison.OrdinalIgnoreCase));
@@ -227,9 +226,9 @@ namespace Android.StandIn
                 case "pick":
                     if (ctl.Pick == null || ctl.Options == null) return "that is not a picker";
                     int i = ctl.Options.FindIndex(o => o.Equals(more, StringComparison.OrdinalIgnoreCase));
-                    if (i < 0 && int.TryParse(more, out int k) && k >= 1 && k <= ctl.Options.Count) i = k - 1;
                     if (i < 0 && double.TryParse(more, NumberStyles.Float, CultureInfo.InvariantCulture, out double v))
                         i = ctl.Options.FindIndex(o => double.TryParse(o, NumberStyles.Float, CultureInfo.InvariantCulture, out double x) && Math.Abs(x - v) < 1e-6);
+                    if (i < 0 && int.TryParse(more, out int k) && k >= 1 && k <= ctl.Options.Count) i = k - 1;
                     if (i < 0) return $"no option \"{more}\" there";
                     ctl.Pick(i); return "";
                 case "scroll":
@@ -240,6 +239,11 @@ namespace Android.StandIn
         }
 
         static string Clean(string label) => (label ?? "").Trim();
+        static bool Can(Control c, string verb) => verb switch
+        {
+            "tap" => c.Tap != null || c.Toggle != null, "type" => c.Type != null, "toggle" => c.Toggle != null,
+            "pick" => c.Pick != null, "scroll" => c.Scroll != null, _ => false,
+        };
     }
 
     /// <summary>Plain text, for simple screens.</summary>

@@ -45,7 +45,6 @@ namespace Xamarin.Forms.Platform.Android
             shown?.SendDisappearing();
             shown = page;
             page?.SendAppearing();
-            Phone.Current.Screen.Update();
         }
 
         static Page Top(Page page) => page is IPageContainer<Page> container && container.CurrentPage != null ? Top(container.CurrentPage) : page;
@@ -70,7 +69,7 @@ namespace Xamarin.Forms.Platform.Android
                 else if (p is TabbedPage tabs)
                 {
                     foreach (var tab in tabs.Children.ToList())
-                        w.Add($"{(tab == tabs.CurrentPage ? "*" : " ")}tab {tab.Title}", new Control { Name = tab.Title, Tap = () => tabs.CurrentPage = tab });
+                        w.Add($"{(tab == tabs.CurrentPage ? "*" : " ")}tab {tab.Title}", new Control { Name = tab.Title, Tap = tab == tabs.CurrentPage ? (Action)null : () => tabs.CurrentPage = tab });
                 }
                 else if (!(p is IPageContainer<Page>) && !(p.Parent is NavigationPage) && !string.IsNullOrEmpty(p.Title))
                     w.Line("# " + p.Title);

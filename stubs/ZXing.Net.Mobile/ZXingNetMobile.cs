@@ -28,13 +28,9 @@ namespace ZXing.Net.Mobile.Android
     public static class PermissionsHandler
     {
         internal const int RequestCode = 101;
-        internal static event Action<bool> CameraPermission;
 
-        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults)
-        {
-            if (requestCode == RequestCode)
-                CameraPermission?.Invoke(grantResults.All(r => r == global::Android.Content.PM.Permission.Granted));
-        }
+        /// <summary>Nothing waits here: the scanner page reads the phone's granted state when it draws the camera.</summary>
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults) { }
     }
 }
 
@@ -60,16 +56,7 @@ namespace ZXing.Net.Mobile.Forms
             base.OnAppearing();
             IsScanning = true;
             if (!Phone.Current.IsGranted(Camera))
-            {
-                ZXing.Net.Mobile.Android.PermissionsHandler.CameraPermission += Answered;
                 AndroidX.Core.App.ActivityCompat.RequestPermissions(Phone.Current.TopAppActivity, new[] { Camera }, ZXing.Net.Mobile.Android.PermissionsHandler.RequestCode);
-            }
-        }
-
-        void Answered(bool granted)
-        {
-            ZXing.Net.Mobile.Android.PermissionsHandler.CameraPermission -= Answered;
-            Phone.Current.Screen.Update();
         }
 
         protected override void OnDisappearing()

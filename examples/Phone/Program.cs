@@ -6,11 +6,15 @@ using Android.StandIn;
 
 var phone = new Phone();
 phone.Launch(typeof(SolvoRo.Droid.SplashActivity).Assembly);
+string shown = null;
 void Print(string message = "")
 {
-    phone.WaitForIdle(TimeSpan.FromSeconds(60));
+    // while the app works (loading, sync progress) each new screen is shown as it comes
+    var before = shown;
+    for (var end = DateTime.UtcNow.AddSeconds(60); !phone.WaitForIdle(TimeSpan.FromMilliseconds(250)) && DateTime.UtcNow < end;)
+        if (phone.ScreenText != shown) Console.Write(shown = phone.ScreenText);
     if (message.Length > 0) Console.WriteLine("! " + message);
-    Console.Write(phone.ScreenText);
+    if (message.Length > 0 || phone.ScreenText != shown || shown == before) Console.Write(shown = phone.ScreenText);
 }
 Print();
 // the splash screen stays for its own time, then hands over to the app's main screen

@@ -128,14 +128,6 @@ namespace Xamarin.Forms
 			}
 		}
 
-		public static void RegisterSingleton<T>(T instance) where T : class
-		{
-			lock (gate) {
-				mapped[typeof(T)] = instance.GetType();
-				instances[typeof(T)] = instance;
-			}
-		}
-
 		static void ScanAssemblies()
 		{
 			foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies()) {

@@ -21,12 +21,6 @@ namespace Xamarin.Forms.Xaml
 			XamlLoader.Load(view, XamlLoader.FindXaml(callingType));
 			return view;
 		}
-
-		public static TXaml LoadFromXaml<TXaml>(this TXaml view, string xaml)
-		{
-			XamlLoader.Load(view, xaml);
-			return view;
-		}
 	}
 
 	sealed class XamlLoader

@@ -20,19 +20,16 @@ namespace SolvoRo.Tests
         public Phone Phone { get; private set; }
         readonly string storage;
 
-        public AppRun(string wifi = null, string storage = null, CloudServer cloud = null, FlexController controller = null)
+        public AppRun(bool grantPermissions = true)
         {
-            this.storage = storage ?? Path.Combine(Path.GetTempPath(), "solvoro-test-" + Guid.NewGuid().ToString("N"));
-            Cloud = cloud ?? new CloudServer(reportsFolder: Directory.CreateDirectory(Path.Combine(this.storage, "cloud")).FullName);
-            if (cloud == null) Environment.SetEnvironmentVariable("SOLVORO_BACKEND_URL", Cloud.Start());
-            Controller = controller ?? new FlexController();
-            if (controller == null)
-            {
-                Controller.Start();
-                Environment.SetEnvironmentVariable("SOLVORO_DEVICE_HOST", "127.0.0.1");
-                Environment.SetEnvironmentVariable("SOLVORO_DEVICE_PORT", Controller.Port.ToString());
-            }
-            Phone = new Phone(storage: this.storage, wifi: wifi, internet: true, grantPermissions: true);
+            storage = Path.Combine(Path.GetTempPath(), "solvoro-test-" + Guid.NewGuid().ToString("N"));
+            Cloud = new CloudServer(reportsFolder: Directory.CreateDirectory(Path.Combine(storage, "cloud")).FullName);
+            Environment.SetEnvironmentVariable("SOLVORO_BACKEND_URL", Cloud.Start());
+            Controller = new FlexController();
+            Controller.Start();
+            Environment.SetEnvironmentVariable("SOLVORO_DEVICE_HOST", "127.0.0.1");
+            Environment.SetEnvironmentVariable("SOLVORO_DEVICE_PORT", Controller.Port.ToString());
+            Phone = new Phone(storage: storage, internet: true, grantPermissions: grantPermissions);
         }
 
         /// <summary>The user opens the app: the splash, then the main activity.</summary>
@@ -43,11 +40,11 @@ namespace SolvoRo.Tests
         }
 
         /// <summary>The phone is switched off and on again, keeping its storage; the stand-ins go on.</summary>
-        public AppRun Restart(string wifi = null)
+        public AppRun Restart()
         {
             Phone.Dispose();
             SolvoRo.Models.User.Instance.Logout();
-            Phone = new Phone(storage: storage, wifi: wifi, internet: true, grantPermissions: true);
+            Phone = new Phone(storage: storage, internet: true, grantPermissions: true);
             return this;
         }
 

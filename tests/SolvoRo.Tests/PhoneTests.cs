@@ -8,13 +8,15 @@ namespace SolvoRo.Tests
         [Fact]
         public void SplashThenMainActivityShowTheLoginPage()
         {
-            using var run = new AppRun();
+            using var run = new AppRun(grantPermissions: false);
             run.Phone.Launch(typeof(SolvoRo.Droid.SplashActivity).Assembly);
             run.Phone.WaitForIdle();
             Assert.Contains("Version 1.0", run.Screen);
             Assert.Contains("EXAMPLE WORKS LTD", run.Screen);
 
-            run.WaitFor("Username");
+            // MainActivity explains why it asks for the location, then Android asks for it
+            run.WaitFor("Localization disclosure").Do("ok").WaitFor("access this device's location").Do("allow").WaitFor("Username");
+            Assert.Contains(Android.Manifest.Permission.AccessFineLocation, run.Phone.GrantedPermissions);
             Assert.IsType<SolvoRo.Droid.MainActivity>(run.Phone.Looper.Run(() => run.Phone.ForegroundActivity));
             var screen = run.Screen;
             Assert.Contains("Password", screen);

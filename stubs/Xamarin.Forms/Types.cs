@@ -101,8 +101,6 @@ namespace Xamarin.Forms
 		public double Top { get; set; }
 		public double Right { get; set; }
 		public double Bottom { get; set; }
-		public double HorizontalThickness => Left + Right;
-		public double VerticalThickness => Top + Bottom;
 
 		public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
 		public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;

@@ -171,9 +171,11 @@ namespace Android.StandIn
             catch (ReflectionTypeLoadException) { return null; }
         }
 
-        internal void Start(Type type, Intent intent, Activity from)
+        /// <summary>As startActivity on Android, returns at once: the system's switch comes back later, after the main-thread work
+        /// that the caller queues meanwhile.</summary>
+        internal void Start(Type type, Intent intent, Activity from, bool queued = false)
         {
-            if (!Looper.IsMainThread) { Looper.Post(() => Start(type, intent, from)); return; }
+            if (!queued) { Looper.Post(() => Looper.Post(() => Start(type, intent, from, true))); return; }
             var previous = ForegroundActivity;
             var activity = (Activity)Activator.CreateInstance(type, true);
             activity.Intent = intent;

@@ -57,7 +57,7 @@ namespace Xamarin.Forms.Platform.Android
 
         Application application;
         PageRenderer renderer;
-        bool started, resumed;
+        bool started, stopped;
 
         protected override void OnCreate(Bundle savedInstanceState) => base.OnCreate(savedInstanceState);
 
@@ -69,6 +69,8 @@ namespace Xamarin.Forms.Platform.Android
             Content = renderer = new PageRenderer(application);
         }
 
+        /// <summary>As Xamarin.Forms on Android: OnStart when first started, OnResume when started again after a stop
+        /// (a dialog that only pauses the activity sends neither), OnSleep when stopped.</summary>
         protected override void OnStart()
         {
             base.OnStart();
@@ -77,19 +79,15 @@ namespace Xamarin.Forms.Platform.Android
                 started = true;
                 application.SendStart();
             }
-        }
-
-        protected override void OnResume()
-        {
-            base.OnResume();
-            if (application != null && resumed)
+            else if (application != null && stopped)
                 application.SendResume();
-            resumed = true;
+            stopped = false;
         }
 
-        protected override void OnPause()
+        protected override void OnStop()
         {
-            base.OnPause();
+            base.OnStop();
+            stopped = true;
             application?.SendSleep();
         }
 

@@ -298,11 +298,6 @@ namespace Xamarin.Forms
 				mainPage = value;
 				if (value != null)
 					AddChild(value);
-				// a page replacing the one on screen goes on screen
-				if (old != null && old.HasAppeared) {
-					old.SendDisappearing();
-					value?.SendAppearing();
-				}
 				OnPropertyChanged();
 			}
 		}

@@ -40,11 +40,11 @@ namespace SolvoRo.Tests
         }
 
         /// <summary>The phone is switched off and on again, keeping its storage; the stand-ins go on.</summary>
-        public AppRun Restart()
+        public AppRun Restart(bool grantPermissions = true)
         {
             Phone.Dispose();
             SolvoRo.Models.User.Instance.Logout();
-            Phone = new Phone(storage: storage, internet: true, grantPermissions: true);
+            Phone = new Phone(storage: storage, internet: true, grantPermissions: grantPermissions);
             return this;
         }
 

@@ -32,5 +32,29 @@ namespace SolvoRo.Tests
             Assert.Equal("technician", model.Username);
             Assert.True(model.SaveCredentials);
         }
+
+        /// <summary>A permission prompt only pauses the activity; leaving the app and returning runs App.OnResume.</summary>
+        [Fact]
+        public void CameraPromptKeepsTheProgramTabAndReturningRunsTheStartupChecks()
+        {
+            using var run = new AppRun(grantPermissions: false);
+            run.Controller.Cid = 100234;
+            run.Phone.Launch(typeof(SolvoRo.Droid.SplashActivity).Assembly);
+            run.WaitFor("Localization disclosure").Do("ok").WaitFor("location").Do("allow").WaitFor("Username");
+            run.LogIn().WaitFor("Unconnected device").Do("cancel").WaitFor("SSID SELECTION");
+            run.Phone.Shown.Clear();
+            run.Do("pause").Do("resume").WaitFor("Unconnected device");
+            Assert.Contains("loading: Initializing...", run.Phone.Shown);
+
+            // a skipped login on the controller's network; the camera is asked for the first time
+            run.Restart(grantPermissions: false).Phone.Wifi = run.Controller.AccessPointName;
+            run.Open().Do("tap SKIP").WaitFor("SSID SELECTION");
+            run.Do("tap Program").WaitFor("take pictures").Do("allow").WaitFor("*tab PROGRAM");
+            Assert.Contains(Android.Manifest.Permission.Camera, run.Phone.GrantedPermissions);
+            Assert.Empty(run.Phone.Errors);
+            // returning to the app after a skipped login shows the login page (the Program page gives back the screen lock)
+            run.Do("pause").Do("resume").WaitFor("(LOGIN)");
+            Assert.Empty(run.Phone.Errors);
+        }
     }
 }

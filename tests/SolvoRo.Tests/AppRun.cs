@@ -76,6 +76,12 @@ namespace SolvoRo.Tests
         public AppRun LogIn(string password = "flex2026") =>
             Do("type 1 technician").Do("type 2 " + password).Do("tap LOGIN");
 
+        /// <summary>Opens the app, logs in, takes the access point question's Ok and joins the network (the controller's
+        /// unless named) in Wi-Fi settings; back returns to the app.</summary>
+        public AppRun JoinFromLogin(string network = null) =>
+            Open().LogIn().WaitFor("Unconnected device").Do("ok").WaitFor("Wi-Fi settings")
+                .Do($"wifi {network ?? Controller.AccessPointName}").Do("back");
+
         public void Dispose()
         {
             Phone.Dispose();

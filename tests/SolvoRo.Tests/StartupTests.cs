@@ -9,17 +9,12 @@ namespace SolvoRo.Tests
     /// <summary>The startup checks and the home page, against the controller stand-in.</summary>
     public class StartupTests
     {
-        /// <summary>Logs in, takes the access point question's Ok and joins the network in Wi-Fi settings; back returns to the app.</summary>
-        static AppRun JoinFromLogin(AppRun run, string network, string password) =>
-            run.Open().LogIn().WaitFor("Unconnected device").Do("ok").WaitFor("Wi-Fi settings")
-                .Do($"wifi {network} {password}").Do("back");
-
         [Fact]
         public void OnTheControllerNetworkHomeShowsItAndTheTimerKeepsItCurrent()
         {
             using var run = new AppRun();
             run.Controller.ClockOffset = TimeSpan.FromDays(400);
-            JoinFromLogin(run, run.Controller.AccessPointName, run.Controller.AccessPointPassword).WaitFor("MAC: 24:0A:C4:5E:91:B7");
+            run.JoinFromLogin().WaitFor("MAC: 24:0A:C4:5E:91:B7");
             Assert.Contains(run.Controller.Now.ToString("dd-MM-yyyy"), run.Screen);
             Assert.Contains("SSID SELECTION", run.Screen);
             var coldRoom = Device.Instance.ColdRoomMainValue;
@@ -42,7 +37,7 @@ namespace SolvoRo.Tests
         {
             using var run = new AppRun();
             run.Controller.Cid = 555001;
-            JoinFromLogin(run, run.Controller.AccessPointName, run.Controller.AccessPointPassword).WaitFor("ACCESS DENIED");
+            run.JoinFromLogin().WaitFor("ACCESS DENIED");
             Assert.Contains("OEM certification failed", run.Screen);
             run.Do("ok").WaitFor("(LOGIN)");
             Assert.False(SolvoRo.Models.User.Instance.IsLogged);
@@ -52,7 +47,7 @@ namespace SolvoRo.Tests
         public void OffTheControllerNetworkTheWifiDialogIsShown()
         {
             using var run = new AppRun();
-            JoinFromLogin(run, "ColdRoom-Office", "frost-2026").WaitFor("Unconnected device");
+            run.JoinFromLogin("ColdRoom-Office").WaitFor("Unconnected device");
             Assert.DoesNotContain(run.Controller.Requests, r => r == "info_read");
             run.Do("ok").WaitFor("Wi-Fi settings");
         }

@@ -88,6 +88,7 @@ namespace SolvoRo.Tests
             Controller.Stop();
             Cloud.Stop();
             SolvoRo.Models.User.Instance.Logout();
+            SolvoRo.App.WasOnProgrammingPage = false;   // a static of the app's process, which ends with the phone
             try { Directory.Delete(storage, true); } catch (IOException) { }
         }
     }

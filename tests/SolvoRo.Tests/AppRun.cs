@@ -44,6 +44,7 @@ namespace SolvoRo.Tests
         {
             Phone.Dispose();
             SolvoRo.Models.User.Instance.Logout();
+            LeaveProgramPage();
             Phone = new Phone(storage: storage, internet: true, grantPermissions: grantPermissions);
             return this;
         }
@@ -82,12 +83,16 @@ namespace SolvoRo.Tests
             Open().LogIn().WaitFor("Unconnected device").Do("ok").WaitFor("Wi-Fi settings")
                 .Do($"wifi {network ?? Controller.AccessPointName}").Do("back");
 
+        /// <summary>A new app process starts without the Program page's flags of the last one.</summary>
+        static void LeaveProgramPage() => SolvoRo.App.WasOnProgrammingPage = SolvoRo.App.IsOnProgrammingPage = false;
+
         public void Dispose()
         {
             Phone.Dispose();
             Controller.Stop();
             Cloud.Stop();
             SolvoRo.Models.User.Instance.Logout();
+            LeaveProgramPage();
             try { Directory.Delete(storage, true); } catch (IOException) { }
         }
     }

@@ -44,6 +44,7 @@ namespace SolvoRo.Tests
         {
             Phone.Dispose();
             SolvoRo.Models.User.Instance.Logout();
+            SolvoRo.App.WasOnProgrammingPage = false;   // the app's statics end with its process
             Phone = new Phone(storage: storage, internet: true, grantPermissions: grantPermissions);
             return this;
         }
@@ -88,6 +89,7 @@ namespace SolvoRo.Tests
             Controller.Stop();
             Cloud.Stop();
             SolvoRo.Models.User.Instance.Logout();
+            SolvoRo.App.WasOnProgrammingPage = false;
             try { Directory.Delete(storage, true); } catch (IOException) { }
         }
     }

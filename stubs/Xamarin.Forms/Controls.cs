@@ -262,7 +262,7 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button), null,
 			propertyChanged: (b, o, n) => ((Button)b).OnCommandChanged((ICommand)o, (ICommand)n));
 		public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button), null,
-			propertyChanged: (b, o, n) => ((Button)b).RefreshIsEnabled());
+			propertyChanged: (b, o, n) => ((Button)b).RefreshCanExecute());
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
@@ -280,7 +280,15 @@ namespace Xamarin.Forms
 
 		public event EventHandler Clicked;
 
-		protected override bool IsEnabledCore => Command?.CanExecute(CommandParameter) ?? true;
+		// as in Xamarin.Forms, CanExecute is asked when the command or its parameter changes and on CanExecuteChanged only
+		bool canExecute = true;
+		protected override bool IsEnabledCore => canExecute;
+
+		void RefreshCanExecute()
+		{
+			canExecute = Command?.CanExecute(CommandParameter) ?? true;
+			RefreshIsEnabled();
+		}
 
 		void OnCommandChanged(ICommand oldCommand, ICommand newCommand)
 		{
@@ -288,10 +296,10 @@ namespace Xamarin.Forms
 				oldCommand.CanExecuteChanged -= CommandCanExecuteChanged;
 			if (newCommand != null)
 				newCommand.CanExecuteChanged += CommandCanExecuteChanged;
-			RefreshIsEnabled();
+			RefreshCanExecute();
 		}
 
-		void CommandCanExecuteChanged(object sender, EventArgs e) => RefreshIsEnabled();
+		void CommandCanExecuteChanged(object sender, EventArgs e) => RefreshCanExecute();
 
 		// The platform calls this when the user taps the button.
 		public void SendClicked()

@@ -318,7 +318,7 @@ namespace SolvoRo.ViewModels
                 var rItem = realtime.FirstOrDefault(i => i.Key.Equals("S4_RH", StringComparison.InvariantCultureIgnoreCase));
                 if (rItem != null)
                 {
-                    outData += "Probe " + sName + ": " + Tools.SaturateValue(rItem.MainValue, RealtimeSaturationMode.Humidity, 0) + "&\n";
+                    outData += "Probe " + sName + ": " + Tools.SaturateValue(rItem.MainValue, RealtimeSaturationMode.Humidity, 0) + "%\n";
                 }
                 else
                 {

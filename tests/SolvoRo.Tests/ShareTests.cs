@@ -20,7 +20,7 @@ namespace SolvoRo.Tests
             foreach (var line in new[] { "Model: CR-200\nS/N: FX2301-0457\n", "Mac Address: 24:0A:C4:5E:91:B7\nRouter SSID: ColdRoom-Office\n",
                 "Setpoint: 2.0°C\n", $"HIGH TEMP. [BLACK-OUT] [{run.Controller.Now:dd-MM-yyyy} / 00:00]" })
                 Assert.Contains(line, text);
-            Assert.Matches(@"Probe S4: \d+%\n", text);
+            Assert.Matches(@"Probe S4: \d+%\n(.|\n)*Compressor 1h: \d+\.\d%\n", text);
 
             run.Do("tap Send").WaitFor("Share: SolvoRo Share info");
             Assert.Contains("Share: SolvoRo Share info\n" + text, run.Phone.Shown);

@@ -412,7 +412,7 @@ namespace SolvoRo.ViewModels
             }
             else
             {
-                var rItem = realtime.FirstOrDefault(i => i.Key.Equals("%K1H", StringComparison.InvariantCultureIgnoreCase));
+                var rItem = realtime.FirstOrDefault(i => i.Key.Equals("K1H", StringComparison.InvariantCultureIgnoreCase));
                 if (rItem != null)
                 {
                     outData += $"Compressor 1h: {rItem.MainValue:0.0}%\n";

@@ -28,6 +28,35 @@ namespace SolvoRo.Tests
         }
     }
 
+    /// <summary>The controller's setup and writes when it gives no data or can't be reached.</summary>
+    public class UnansweredControllerTests
+    {
+        [Fact]
+        public void APharmaControllerWithoutRealtimeDataStillReachesHome()
+        {
+            using var run = new AppRun();
+            run.Controller.Data.Boards[1]["BOARD ID"] = "22";
+            run.Controller.Data.Realtime.Clear();
+            run.JoinFromLogin().WaitFor("Unable to get realtime data").Do("ok");
+            Assert.Empty(run.Phone.Errors);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task WritesToAControllerThatCantBeReachedFail()
+        {
+            using var run = new AppRun();
+            run.Controller.Stop();
+            var tcp = SolvoRo.Communication.TCPClient.Instance;
+            const string error = "Device communication error";
+            Assert.Equal(error, await tcp.WriteFile(new byte[16], "CR200.DIS", true, false, null, 0));
+            Assert.Equal(error, await tcp.UpdatePeripheralParameters("CR200.DIS"));
+            Assert.Equal(error, await tcp.WriteDateTime(DateTime.Now));
+            Assert.Equal(error, await tcp.ChangeLightState(true));
+            Assert.Equal(error, await tcp.StopDefrost());
+            Assert.Equal(SolvoRo.Communication.ErrorCode.RequestError, await tcp.StartDefrost());
+        }
+    }
+
     /// <summary>The Parameters page: its rows' number pickers write to the controller stand-in.</summary>
     public class ParametersTests
     {

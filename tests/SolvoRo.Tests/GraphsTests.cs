@@ -40,6 +40,28 @@ namespace SolvoRo.Tests
             Assert.DoesNotContain("#4A4A4A", run.Screen);
         }
 
+        /// <summary>The next controller joined in the same app run, on the same address, logs the cold room as a signed byte.</summary>
+        [Fact]
+        public void TheNextControllerShowsItsOwnLogsOfTheSameDayAndSignedBytesBelowZero()
+        {
+            using var run = new AppRun();
+            run.Controller.ClockOffset = DateTime.Today.AddDays(-10).AddHours(3) - DateTime.Now;
+            OpenGraphs(run).Do("back").Do("pause");
+            var next = new FlexDevice.FlexController { ClockOffset = run.Controller.ClockOffset };
+            var field = next.Data.LogCfg.First(f => f.Name == "S1_NTC");
+            (field.Size, field.Pco) = (8, 0);
+            next.Data.Realtime.First(r => r.Name == "S1_NTC").Value = -12;
+            next.Start();
+            Environment.SetEnvironmentVariable("SOLVORO_DEVICE_PORT", next.Port.ToString());
+
+            run.Do("resume").WaitFor("SSID SELECTION").Do("tap Graphs").WaitFor("LineChart");
+            var day = next.Now.Date;
+            var chart = run.Phone.Looper.Run(() => ((GraphsViewModel)((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext).Chart);
+            var coldRoom = chart.EntriesCollection[0].Select(e => e.Value).ToList();
+            Assert.Equal(coldRoom.Select((_, i) => (float)Math.Round(next.Value("S1_NTC", day.AddSeconds(30 * i)))), coldRoom);
+            next.Stop();
+        }
+
         [Fact]
         public void CreatePdfWritesOneLandscapePageAndTheReportEntryOnce()
         {

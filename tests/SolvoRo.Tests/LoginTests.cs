@@ -36,6 +36,19 @@ namespace SolvoRo.Tests
         }
 
         [Fact]
+        public void AReportTheCloudFailsToStoreKeepsWaiting()
+        {
+            using var run = new AppRun();
+            run.Phone.Launch(typeof(SolvoRo.Droid.SplashActivity).Assembly);
+            run.WaitFor("Username");
+            ReportEntry.SaveReportEntries(new List<ReportEntry> { new ReportEntry { Date = System.DateTime.Now, Model = "CR-200", SerialNumber = "SN-77", DealerId = 1042 } });
+            Directory.Delete(Path.Combine(run.Phone.Storage, "cloud"));   // the cloud's report store is gone: it answers 500
+
+            run.LogIn().WaitFor("Unconnected device");
+            Assert.Equal("SN-77", Assert.Single(ReportEntry.LoadReportEntries()).SerialNumber);
+        }
+
+        [Fact]
         public void WrongPasswordIsRefusedOnTheLoginPage()
         {
             using var run = new AppRun().Open();

@@ -48,6 +48,7 @@ namespace SolvoRo.Tests
             run.Do("resume").WaitFor("SSID SELECTION").Do("tap Program").WaitFor("*tab PROGRAM");
             run.Do("pick 5 CR-200").Do("type 8 SN-2001").Do("pick 13 STOCK").Do("tap PROGRAM").WaitFor("Error code: 0x0011");
             run.Do("ok");
+            Assert.Contains("[17] (PROGRAM)\n", run.Screen);   // shown and enabled: the user may try again
             Assert.Equal("Kitchen cold room", run.Controller.Disp("DSC"));
             Assert.Empty(ReportEntry.LoadReportEntries());
             Assert.Equal(0, run.Controller.Reboots);

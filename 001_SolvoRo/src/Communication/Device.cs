@@ -371,6 +371,7 @@ namespace SolvoRo.Communication
         public static async Task Setup()
         {
             UserDialogs.Instance.ShowLoading("Updating device informations");
+            CachedLogSamplesOfDay.Clear();
 
             await GetDeviceInfo(true, true);
             await ReadLogConfigFile();
@@ -415,7 +416,7 @@ namespace SolvoRo.Communication
         }
         private static bool PharmaMonitorFaulted(List<RealtimeItem> realtimes)
         {
-            RealtimeItem faultsItem = realtimes.FirstOrDefault(x => x.Key.Equals("FAULTS_CTR", StringComparison.InvariantCultureIgnoreCase));
+            RealtimeItem faultsItem = realtimes?.FirstOrDefault(x => x.Key.Equals("FAULTS_CTR", StringComparison.InvariantCultureIgnoreCase));
             if (faultsItem == null)
                 return false;
 
@@ -1824,7 +1825,7 @@ namespace SolvoRo.Communication
         public static async Task<ErrorCode> StartDefrost()
         {
             if (!Instance.IsConnected)
-                return ErrorCode.Success;
+                return ErrorCode.RequestError;
 
             return await TCPClient.Instance.StartDefrost();
         }
@@ -2176,7 +2177,7 @@ namespace SolvoRo.Communication
                 {
                     decodedValue = encodedValue[0];
                     if ((encodedValue[0] & (byte)0x80) == 0x80)
-                        decodedValue = -decodedValue;
+                        decodedValue -= 256;
                 }
                 else if (size == 16)
                 {
@@ -2219,7 +2220,7 @@ namespace SolvoRo.Communication
                 {
                     decodedValue = encodedValue[0];
                     if ((encodedValue[0] & (byte)0x80) == 0x80)
-                        decodedValue = -decodedValue;
+                        decodedValue -= 256;
                 }
                 else if (size == 16)
                 {

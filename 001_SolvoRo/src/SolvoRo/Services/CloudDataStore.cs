@@ -383,7 +383,7 @@ namespace SolvoRo.Services {
 
                         HttpResponseMessage response = client.PostAsync(uri, sc).Result;
 
-                        return true;
+                        return response.IsSuccessStatusCode;
                     }
                 }
             } catch (Exception e) {

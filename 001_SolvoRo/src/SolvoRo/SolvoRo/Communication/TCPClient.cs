@@ -1367,7 +1367,7 @@ namespace SolvoRo.Communication
                         DisconnectFromDevice();
 
                         // Return result
-                        return result;
+                        return "";
                     }
                 }
 
@@ -1398,7 +1398,7 @@ namespace SolvoRo.Communication
                 // Connect to device
                 if (!await ConnectToDevice())
                 {
-                    return result;
+                    return "Device communication error";
                 }
 
                 int offset = 0;
@@ -1450,7 +1450,7 @@ namespace SolvoRo.Communication
                             DisconnectFromDevice();
 
                             // Return result
-                            return "";
+                            return "Device communication error";
                         }
 
                         // Receive object from device
@@ -1484,7 +1484,7 @@ namespace SolvoRo.Communication
                         DisconnectFromDevice();
 
                         // Return result
-                        return result;
+                        return "Device communication error";
                     }
                 }
 
@@ -1515,7 +1515,7 @@ namespace SolvoRo.Communication
                 // Connect to device
                 if (!await ConnectToDevice())
                 {
-                    return result;
+                    return "Device communication error";
                 }
 
                 // Create upload request
@@ -1544,7 +1544,7 @@ namespace SolvoRo.Communication
                     DisconnectFromDevice();
 
                     // Return result
-                    return "";
+                    return "Device communication error";
                 }
 
                 // Receive object from device
@@ -1594,7 +1594,7 @@ namespace SolvoRo.Communication
                 // Connect to device
                 if (!await ConnectToDevice())
                 {
-                    return result;
+                    return "Device communication error";
                 }
 
                 // Create request
@@ -1644,6 +1644,7 @@ namespace SolvoRo.Communication
             }
             catch (Exception ex)
             {
+                result = "Device communication error";
             }
             finally
             {
@@ -1668,7 +1669,7 @@ namespace SolvoRo.Communication
                 // Connect to device
                 if (!await ConnectToDevice())
                 {
-                    return result;
+                    return ErrorCode.RequestError;
                 }
 
                 // Create request
@@ -1710,6 +1711,7 @@ namespace SolvoRo.Communication
             }
             catch (Exception ex)
             {
+                result = ErrorCode.ResponseError;
             }
             finally
             {
@@ -1734,7 +1736,7 @@ namespace SolvoRo.Communication
                 // Connect to device
                 if (!await ConnectToDevice())
                 {
-                    return result;
+                    return "Device communication error";
                 }
 
                 // Create request
@@ -1783,6 +1785,7 @@ namespace SolvoRo.Communication
             }
             catch (Exception ex)
             {
+                result = "Device communication error";
             }
             finally
             {
@@ -1808,7 +1811,7 @@ namespace SolvoRo.Communication
                 // Connect to device
                 if (!await ConnectToDevice())
                 {
-                    return result;
+                    return "Device communication error";
                 }
 
                 // Create request
@@ -1832,7 +1835,7 @@ namespace SolvoRo.Communication
                     DisconnectFromDevice();
 
                     // Return result
-                    return "";
+                    return "Device communication error";
                 }
 
                 // Receive object from device

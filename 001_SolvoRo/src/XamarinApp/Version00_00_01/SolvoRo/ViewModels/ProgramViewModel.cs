@@ -546,6 +546,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0001",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 			
@@ -562,6 +563,7 @@ namespace SolvoRo.ViewModels
 						await UserDialogs.Instance.AlertAsync(
 							"Parameter upload error\nDevice not programmed\nError code: 0x0002",
 							"Warning");
+						IsProgramming = false;
 						return;
 					}
 
@@ -572,6 +574,7 @@ namespace SolvoRo.ViewModels
 						await UserDialogs.Instance.AlertAsync(
 							"Parameter upload error\nDevice not programmed\nError code: 0x0003",
 							"Warning");
+						IsProgramming = false;
 						return;
 					}
 
@@ -582,6 +585,7 @@ namespace SolvoRo.ViewModels
 						await UserDialogs.Instance.AlertAsync(
 							"Parameter upload error\nDevice not programmed\nError code: 0x0004",
 							"Warning");
+						IsProgramming = false;
 						return;
 					}
 
@@ -605,6 +609,7 @@ namespace SolvoRo.ViewModels
 						await UserDialogs.Instance.AlertAsync(
 							"Parameter upload error\nDevice not programmed\nError code: 0x0005",
 							"Warning");
+						IsProgramming = false;
 						return;
 					}
 
@@ -615,6 +620,7 @@ namespace SolvoRo.ViewModels
 						await UserDialogs.Instance.AlertAsync(
 							"Parameter upload error\nDevice not programmed\nError code: 0x0006",
 							"Warning");
+						IsProgramming = false;
 						return;
 					}
 
@@ -625,6 +631,7 @@ namespace SolvoRo.ViewModels
 						await UserDialogs.Instance.AlertAsync(
 							"Parameter upload error\nDevice not programmed\nError code: 0x0007",
 							"Warning");
+						IsProgramming = false;
 						return;
 					}
 
@@ -648,6 +655,7 @@ namespace SolvoRo.ViewModels
 						await UserDialogs.Instance.AlertAsync(
 							"Parameter upload error\nDevice not programmed\nError code: 0x0008",
 							"Warning");
+						IsProgramming = false;
 						return;
 					}
 
@@ -659,6 +667,7 @@ namespace SolvoRo.ViewModels
 							await UserDialogs.Instance.AlertAsync(
 								"Parameter upload error\nDevice not programmed\nError code: 0x0018",
 								"Warning");
+							IsProgramming = false;
 							return;
 						}
 					}
@@ -672,6 +681,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0009",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 
@@ -683,6 +693,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0010",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 
@@ -706,6 +717,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0011",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 
@@ -717,6 +729,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0012",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 
@@ -728,6 +741,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0013",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 
@@ -738,6 +752,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0014",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 
@@ -750,6 +765,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0015",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 
@@ -766,6 +782,7 @@ namespace SolvoRo.ViewModels
 					await UserDialogs.Instance.AlertAsync(
 						"Parameter upload error\nDevice not programmed\nError code: 0x0016",
 						"Warning");
+					IsProgramming = false;
 					return;
 				}
 
@@ -781,6 +798,7 @@ namespace SolvoRo.ViewModels
 						await UserDialogs.Instance.AlertAsync(
 							"Parameter upload error\nDevice not programmed\nError code: 0x0017",
 							"Warning");
+						IsProgramming = false;
 						return;
 					}
 

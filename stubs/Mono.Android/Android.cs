@@ -37,6 +37,9 @@ namespace Android.OS
 {
     public sealed class Bundle { }
 
+    /// <summary>Thrown by startActivity when an app targeting Android 7 or later passes a file:// uri to another app.</summary>
+    public sealed class FileUriExposedException : Exception { public FileUriExposedException(string message) : base(message) { } }
+
     public enum WakeLockFlags { Partial = 1, ScreenDim = 6, ScreenBright = 10, Full = 26 }
 
     public sealed class PowerManager
@@ -68,6 +71,7 @@ namespace Android.Net
         Uri(string text) { this.text = text; }
         public static Uri Parse(string uriString) => new Uri(uriString);
         public string Path => new System.Uri(text).LocalPath;
+        public string Scheme => new System.Uri(text).Scheme;
         public override string ToString() => text;
     }
 }
@@ -449,6 +453,20 @@ namespace Android.App
 
 namespace AndroidX.Core.Content
 {
+    /// <summary>Shares the app's files with other apps as content:// uris, under the roots of the provider's paths resource.</summary>
+    public static class FileProvider
+    {
+        public static Android.Net.Uri GetUriForFile(Android.Content.Context context, string authority, Java.IO.File file)
+        {
+            var path = Path.GetFullPath(file.AbsolutePath);
+            foreach (var (name, folder) in Phone.Current.FileProviderRoots(authority))
+                if (path.StartsWith(folder.TrimEnd('/') + "/"))
+                    return Android.Net.Uri.Parse($"content://{authority}/{System.Uri.EscapeDataString(name)}/"
+                        + string.Join("/", Path.GetRelativePath(folder, path).Split('/').Select(System.Uri.EscapeDataString)));
+            throw new ArgumentException("Failed to find configured root that contains " + path);
+        }
+    }
+
     public static class ContextCompat
     {
         public static Permission CheckSelfPermission(Android.Content.Context context, string permission) =>

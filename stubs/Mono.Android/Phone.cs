@@ -111,6 +111,10 @@ namespace Android.StandIn
         public string PackageName { get; private set; } = "app";
         public string VersionName { get; private set; } = "1.0";
         public List<string> DeclaredPermissions { get; } = new List<string>();
+        /// <summary>uses-sdk targetSdkVersion: from 24 (Android 7) a file:// uri in an intent that leaves the app throws.</summary>
+        public int TargetSdkVersion { get; private set; } = 1;
+        /// <summary>The manifest's FileProviders: authority, and the paths resource that its meta-data names.</summary>
+        internal readonly Dictionary<string, XElement> FileProviderPaths = new Dictionary<string, XElement>();
         public Assembly AppAssembly { get; private set; }
         public Android.App.Application Application { get; } = new Android.App.Application();
 
@@ -159,6 +163,13 @@ namespace Android.StandIn
                 PackageName = (string)manifest.Attribute("package") ?? PackageName;
                 VersionName = (string)manifest.Attribute(android + "versionName") ?? VersionName;
                 DeclaredPermissions.AddRange(manifest.Elements("uses-permission").Select(e => (string)e.Attribute(android + "name")));
+                TargetSdkVersion = (int?)manifest.Element("uses-sdk")?.Attribute(android + "targetSdkVersion") ?? TargetSdkVersion;
+                foreach (var provider in manifest.Descendants("provider"))
+                {
+                    var res = ((string)provider.Element("meta-data")?.Attribute(android + "resource"))?.TrimStart('@');
+                    var paths = app.GetManifestResourceNames().FirstOrDefault(n => n == "res/" + res + ".xml");
+                    if (paths != null) FileProviderPaths[(string)provider.Attribute(android + "authorities")] = XDocument.Load(app.GetManifestResourceStream(paths)).Root;
+                }
             }
             if (File.Exists(PermissionsFile)) GrantedPermissions.UnionWith(File.ReadAllLines(PermissionsFile));
             if (GrantAll) GrantedPermissions.UnionWith(DeclaredPermissions);
@@ -194,9 +205,27 @@ namespace Android.StandIn
         internal void Start(Intent intent, Activity from)
         {
             if (intent.ComponentType != null) Start(intent.ComponentType, intent, from);
+            else if (intent.Data?.Scheme == "file" && TargetSdkVersion >= 24) throw new Android.OS.FileUriExposedException(intent.Data + " exposed beyond app through Intent.getData()");
             else if (intent.Action == Android.Provider.Settings.ActionWifiSettings) Start(typeof(WifiSettingsActivity), intent, from);
             else if (intent.Action == Intent.ActionView && intent.Type == "application/pdf") Start(typeof(PdfViewerActivity), intent, from);
             else throw new ActivityNotFoundException("No Activity found to handle " + intent.Action);
+        }
+
+        /// <summary>The folders a FileProvider serves: name and absolute path of each external-files-path of its paths resource.</summary>
+        internal IEnumerable<(string name, string folder)> FileProviderRoots(string authority) =>
+            (FileProviderPaths.TryGetValue(authority ?? "", out var paths) ? paths.Elements("external-files-path") : Enumerable.Empty<XElement>())
+                .Select(e => ((string)e.Attribute("name"), Path.GetFullPath(Path.Combine(Application.GetExternalFilesDir(null).AbsolutePath, (string)e.Attribute("path") ?? "."))));
+
+        /// <summary>The file an intent's uri stands for, as the opened app reads it: file:// as is, content:// through the
+        /// FileProvider when the intent grants read permission; null when it can't be read.</summary>
+        internal string FileOf(Intent intent)
+        {
+            var uri = new System.Uri(intent.Data.ToString());
+            if (uri.Scheme == "file") return uri.LocalPath;
+            if (uri.Scheme != "content" || !intent.Flags.HasFlag(ActivityFlags.GrantReadUriPermission)) return null;
+            var segments = uri.AbsolutePath.TrimStart('/').Split('/', 2);
+            var root = FileProviderRoots(uri.Authority).FirstOrDefault(r => r.name == System.Uri.UnescapeDataString(segments[0]));
+            return root.folder != null && segments.Length == 2 ? Path.Combine(root.folder, System.Uri.UnescapeDataString(segments[1])) : null;
         }
 
         internal void Finish(Activity activity)

@@ -53,9 +53,9 @@ namespace Android.StandIn
     {
         protected override void OnCreate(Android.OS.Bundle savedInstanceState)
         {
-            var path = Intent.Data.Path;
+            var path = Phone.Current.FileOf(Intent);
             string text;
-            if (!File.Exists(path)) text = "Can't open file: " + Path.GetFileName(path);
+            if (path == null || !File.Exists(path)) text = "Can't open file: " + Path.GetFileName(Intent.Data.Path);
             else
             {
                 var bytes = File.ReadAllBytes(path);

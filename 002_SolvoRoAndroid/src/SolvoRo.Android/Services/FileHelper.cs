@@ -54,7 +54,8 @@ namespace SolvoRo.Droid
             try
             {
                 var intent = new Intent(Intent.ActionView);
-                intent.SetDataAndType(Android.Net.Uri.Parse(new Uri(filePath).AbsoluteUri), "application/pdf");
+                var context = Android.App.Application.Context;
+                intent.SetDataAndType(AndroidX.Core.Content.FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", new Java.IO.File(filePath)), "application/pdf");
                 intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
                 Android.App.Application.Context.StartActivity(intent);
                 return true;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PdfSharpCore.Pdf.IO;
@@ -14,6 +15,10 @@ namespace SolvoRo.Tests
     {
         static AppRun OpenGraphs(AppRun run) => run.JoinFromLogin().WaitFor("SSID SELECTION").Do("tap Graphs").WaitFor("LineChart");
 
+        /// <summary>The values of the chart's first series, the cold room's.</summary>
+        static List<float> ColdRoom(AppRun run) => run.Phone.Looper.Run(() =>
+            ((GraphsViewModel)((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext).Chart).EntriesCollection[0].Select(e => e.Value).ToList();
+
         [Fact]
         public void ChartHoldsTheNewestDaysColdRoomAndFollowsSwitchesAndZoom()
         {
@@ -23,8 +28,7 @@ namespace SolvoRo.Tests
             OpenGraphs(run);
             var day = run.Controller.Now.Date;
             Assert.Contains($"date: {day:yyyy-MM-dd}", run.Screen);
-            var chart = run.Phone.Looper.Run(() => ((GraphsViewModel)((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext).Chart);
-            var coldRoom = chart.EntriesCollection[0].Select(e => e.Value).ToList();
+            var coldRoom = ColdRoom(run);
             Assert.True(coldRoom.Count >= 361);
             Assert.Equal(coldRoom.Select((_, i) => run.Controller.Value("S1_NTC", day.AddSeconds(30 * i))), coldRoom);
 
@@ -56,8 +60,7 @@ namespace SolvoRo.Tests
 
             run.Do("resume").WaitFor("SSID SELECTION").Do("tap Graphs").WaitFor("LineChart");
             var day = next.Now.Date;
-            var chart = run.Phone.Looper.Run(() => ((GraphsViewModel)((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext).Chart);
-            var coldRoom = chart.EntriesCollection[0].Select(e => e.Value).ToList();
+            var coldRoom = ColdRoom(run);
             Assert.Equal(coldRoom.Select((_, i) => (float)Math.Round(next.Value("S1_NTC", day.AddSeconds(30 * i)))), coldRoom);
             next.Stop();
         }

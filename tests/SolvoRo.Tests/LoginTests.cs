@@ -38,9 +38,7 @@ namespace SolvoRo.Tests
         [Fact]
         public void AReportTheCloudFailsToStoreKeepsWaiting()
         {
-            using var run = new AppRun();
-            run.Phone.Launch(typeof(SolvoRo.Droid.SplashActivity).Assembly);
-            run.WaitFor("Username");
+            using var run = new AppRun().Open();
             ReportEntry.SaveReportEntries(new List<ReportEntry> { new ReportEntry { Date = System.DateTime.Now, Model = "CR-200", SerialNumber = "SN-77", DealerId = 1042 } });
             Directory.Delete(Path.Combine(run.Phone.Storage, "cloud"));   // the cloud's report store is gone: it answers 500
 

@@ -57,7 +57,7 @@ namespace SolvoRo.Droid
                 var context = Android.App.Application.Context;
                 intent.SetDataAndType(AndroidX.Core.Content.FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", new Java.IO.File(filePath)), "application/pdf");
                 intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
-                Android.App.Application.Context.StartActivity(intent);
+                context.StartActivity(intent);
                 return true;
             }
             catch (ActivityNotFoundException)

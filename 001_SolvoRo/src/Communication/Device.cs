@@ -771,8 +771,7 @@ namespace SolvoRo.Communication
 
                     try
                     {
-                        var date = new DateTime(year, month, day, hour, min, 0);
-                        Instance.DeviceDateTime = date;
+                        Instance.DeviceDateTime = new DateTime(year, month, day, hour, min, 0);
                     }
                     catch (Exception)
                     {
@@ -1169,7 +1168,7 @@ namespace SolvoRo.Communication
                         string uoM = row.UnitMeasure;
                         if (row.Name.Equals("VDC", StringComparison.InvariantCultureIgnoreCase)) // Decode "BUS 300V"to "30.0V"
                         {
-                            rowValue = (float)Math.Round((float)rowValue / 1000, 1);
+                            rowValue = (float)Math.Round(rowValue / 1000, 1);
                             uoM = "V";
                         }
 
@@ -1454,11 +1453,11 @@ namespace SolvoRo.Communication
             {
                 // Wait 25 seconds for client to boot completely
                 int secondsToWait = 25;
-                int waitTenSeconds = secondsToWait / 5;
-                for (int waitCycles = 0; waitCycles < waitTenSeconds; ++waitCycles)
+                int waitCyclesCount = secondsToWait / 5;
+                for (int waitCycles = 0; waitCycles < waitCyclesCount; ++waitCycles)
                 {
                     UserDialogs.Instance.ShowLoading(String.Format("Waiting for reboot...\n{0} seconds remaining", secondsToWait - 5 * waitCycles));
-                    await Task.Delay(waitTenSeconds * 1000);
+                    await Task.Delay(waitCyclesCount * 1000);
                 }
 
                 UserDialogs.Instance.HideLoading();
@@ -2166,7 +2165,7 @@ namespace SolvoRo.Communication
                 else if (size == 16)
                 {
                     if (encodedValue.Length >= 2)
-                        decodedValue = (ushort)BitConverter.ToUInt16(new byte[] { encodedValue[0], encodedValue[1] }, 0);
+                        decodedValue = BitConverter.ToUInt16(new byte[] { encodedValue[0], encodedValue[1] }, 0);
                 }
                 else if (size == 32 && encodedValue.Length >= 4)
                     decodedValue = BitConverter.ToUInt32(encodedValue, 0);
@@ -2182,7 +2181,7 @@ namespace SolvoRo.Communication
                 else if (size == 16)
                 {
                     if (encodedValue.Length >= 2)
-                        decodedValue = (short)BitConverter.ToInt16(new byte[] { encodedValue[0], encodedValue[1] }, 0);
+                        decodedValue = BitConverter.ToInt16(new byte[] { encodedValue[0], encodedValue[1] }, 0);
                 }
                 else if (size == 32 && encodedValue.Length >= 4)
                     decodedValue = BitConverter.ToInt32(encodedValue, 0);
@@ -2209,7 +2208,7 @@ namespace SolvoRo.Communication
                 else if (size == 16)
                 {
                     if (encodedValue.Length >= 2)
-                        decodedValue = (ushort)BitConverter.ToUInt16(new byte[] { encodedValue[0], encodedValue[1] }, 0);
+                        decodedValue = BitConverter.ToUInt16(new byte[] { encodedValue[0], encodedValue[1] }, 0);
                 }
                 else if (size == 32 && encodedValue.Length >= 4)
                     decodedValue = (int)BitConverter.ToUInt32(encodedValue, 0);
@@ -2225,7 +2224,7 @@ namespace SolvoRo.Communication
                 else if (size == 16)
                 {
                     if (encodedValue.Length >= 2)
-                        decodedValue = (short)BitConverter.ToInt16(new byte[] { encodedValue[0], encodedValue[1] }, 0);
+                        decodedValue = BitConverter.ToInt16(new byte[] { encodedValue[0], encodedValue[1] }, 0);
                 }
                 else if (size == 32 && encodedValue.Length >= 4)
                     decodedValue = BitConverter.ToInt32(encodedValue, 0);
@@ -2280,8 +2279,7 @@ namespace SolvoRo.Communication
             {
                 try
                 {
-                    var date = new DateTime(baseDay.Year, baseDay.Month, baseDay.Day, hour, min, sec);
-                    return date;
+                    return new DateTime(baseDay.Year, baseDay.Month, baseDay.Day, hour, min, sec);
                 }
                 catch (Exception)
                 {

@@ -485,9 +485,9 @@ namespace SolvoRo.Communication
             ParametersDataResponse result = new ParametersDataResponse();
             try
             {
-                var watch3 = System.Diagnostics.Stopwatch.StartNew();
+                var watchSemaphore = System.Diagnostics.Stopwatch.StartNew();
                 await clientSemaphore.WaitAsync();
-                watch3.Stop();
+                watchSemaphore.Stop();
 
                 // Connect to device
                 if (!await ConnectToDevice())

@@ -68,7 +68,7 @@ namespace SolvoRo.Communication
 
         public static string SaturateValue(float value, RealtimeSaturationMode saturationMode, int decimals = 1)
         {
-            return SaturateValue(((double)value), saturationMode, decimals);
+            return SaturateValue((double)value, saturationMode, decimals);
         }
 
         public static string SaturateValue(float? value, RealtimeSaturationMode saturationMode, int decimals = 1)

@@ -179,47 +179,47 @@ namespace SolvoRo.Services {
                             foreach (MatrixResponseData matrix in data) {
                                 string code = matrix.Code;
 
-                                MatrixFileData files1 = matrix.Files.FirstOrDefault(x => x.Name.EndsWith(".dis", StringComparison.InvariantCultureIgnoreCase));
-                                if (files1 != null) {
-                                    matrix.Files.Remove(files1);
+                                MatrixFileData displayFileData = matrix.Files.FirstOrDefault(x => x.Name.EndsWith(".dis", StringComparison.InvariantCultureIgnoreCase));
+                                if (displayFileData != null) {
+                                    matrix.Files.Remove(displayFileData);
                                 }
 
-                                MatrixFileData files2 = matrix.Files.FirstOrDefault(x => x.Name.EndsWith(".cta", StringComparison.InvariantCultureIgnoreCase) || x.Name.EndsWith(".ctb", StringComparison.InvariantCultureIgnoreCase));
-                                if (files2 != null) {
-                                    matrix.Files.Remove(files2);
+                                MatrixFileData controllerFileData = matrix.Files.FirstOrDefault(x => x.Name.EndsWith(".cta", StringComparison.InvariantCultureIgnoreCase) || x.Name.EndsWith(".ctb", StringComparison.InvariantCultureIgnoreCase));
+                                if (controllerFileData != null) {
+                                    matrix.Files.Remove(controllerFileData);
                                 }
 
-                                MatrixFileData files3 = matrix.Files.FirstOrDefault(x => x.Name.EndsWith(".cta", StringComparison.InvariantCultureIgnoreCase) || x.Name.EndsWith(".ctb", StringComparison.InvariantCultureIgnoreCase));
-                                if (files3 != null) {
-                                    matrix.Files.Remove(files3);
+                                MatrixFileData controller2FileData = matrix.Files.FirstOrDefault(x => x.Name.EndsWith(".cta", StringComparison.InvariantCultureIgnoreCase) || x.Name.EndsWith(".ctb", StringComparison.InvariantCultureIgnoreCase));
+                                if (controller2FileData != null) {
+                                    matrix.Files.Remove(controller2FileData);
                                 }
 
-                                if (!string.IsNullOrWhiteSpace(code) && files1 != null && !string.IsNullOrWhiteSpace(files1.Name) && !string.IsNullOrWhiteSpace(files1.Content) && files2 != null && !string.IsNullOrWhiteSpace(files2.Name) && !string.IsNullOrWhiteSpace(files2.Content)) {
-                                    ConfigurationFile file1 = null;
-                                    ConfigurationFile file2 = null;
-                                    ConfigurationFile file3 = null;
+                                if (!string.IsNullOrWhiteSpace(code) && displayFileData != null && !string.IsNullOrWhiteSpace(displayFileData.Name) && !string.IsNullOrWhiteSpace(displayFileData.Content) && controllerFileData != null && !string.IsNullOrWhiteSpace(controllerFileData.Name) && !string.IsNullOrWhiteSpace(controllerFileData.Content)) {
+                                    ConfigurationFile displayFile = null;
+                                    ConfigurationFile controllerFile = null;
+                                    ConfigurationFile controller2File = null;
 
-                                    if (files1 != null) {
+                                    if (displayFileData != null) {
                                         try {
-                                            file1 = new ConfigurationFile(files1.Name, Convert.FromBase64String(files1.Content));
+                                            displayFile = new ConfigurationFile(displayFileData.Name, Convert.FromBase64String(displayFileData.Content));
                                         } catch {
-                                            file1 = new ConfigurationFile("", null);
+                                            displayFile = new ConfigurationFile("", null);
                                         }
                                     }
 
-                                    if (files2 != null) {
+                                    if (controllerFileData != null) {
                                         try {
-                                            file2 = new ConfigurationFile(files2.Name, Convert.FromBase64String(files2.Content));
+                                            controllerFile = new ConfigurationFile(controllerFileData.Name, Convert.FromBase64String(controllerFileData.Content));
                                         } catch {
-                                            file2 = new ConfigurationFile("", null);
+                                            controllerFile = new ConfigurationFile("", null);
                                         }
                                     }
 
-                                    if (files3 != null) {
+                                    if (controller2FileData != null) {
                                         try {
-                                            file3 = new ConfigurationFile(files3.Name, Convert.FromBase64String(files3.Content));
+                                            controller2File = new ConfigurationFile(controller2FileData.Name, Convert.FromBase64String(controller2FileData.Content));
                                         } catch {
-                                            file3 = null;
+                                            controller2File = null;
                                         }
                                     }
 
@@ -232,9 +232,9 @@ namespace SolvoRo.Services {
                                     Matrix.Instance.Configurations[key] = new Configuration(
                                         matrix.Code,
                                         matrix.Description,
-                                        file1,
-                                        file2,
-                                        file3,
+                                        displayFile,
+                                        controllerFile,
+                                        controller2File,
                                         matrix.Multiple,
                                         matrix.Subcode,
                                         matrix.SubcodeDescription

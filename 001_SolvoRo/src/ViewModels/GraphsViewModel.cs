@@ -1791,9 +1791,9 @@ namespace SolvoRo.ViewModels
             for (int i = 0; i < values.Count; i++)
             {
                 float perc = (values[i].Value - min) / maxMinusMinValue;
-                double xA = (availableRect.X + availXAxis * i);
-                double drawingCurX = perc * availableRect.Height;
-                points.Add(new XPoint(xA, availableRect.Bottom - drawingCurX));
+                double drawingX = (availableRect.X + availXAxis * i);
+                double drawingCurY = perc * availableRect.Height;
+                points.Add(new XPoint(drawingX, availableRect.Bottom - drawingCurY));
             }
             
             gfx.DrawLines(pen, points.ToArray());

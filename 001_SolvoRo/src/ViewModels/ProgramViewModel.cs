@@ -483,8 +483,7 @@ namespace SolvoRo.ViewModels
 			try
 			{
 				Items.Clear();
-				var items = await DataStore.GetItemsAsync();
-				Items = items;
+				Items = await DataStore.GetItemsAsync();
 
 			}
 			catch (Exception)

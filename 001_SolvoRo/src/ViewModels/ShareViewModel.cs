@@ -211,10 +211,8 @@ namespace SolvoRo.ViewModels
             // Request needed data
             List<ParameterItem> parameters = await Device.GetParameters(false, boardAddress);
             List<RealtimeItem> realtime = await Device.GetRealtimeValues(true, boardAddress, true);
-            List<EventLogItem> events;
-            var nullableTime = Device.Instance.DeviceDate;
-            DateTime day = (DateTime)nullableTime;
-            events = Device.DecodeLogEvents(await Device.ReadLogSamplesOfDay(day, boardAddress), day);
+            DateTime day = (DateTime)Device.Instance.DeviceDate;
+            List<EventLogItem> events = Device.DecodeLogEvents(await Device.ReadLogSamplesOfDay(day, boardAddress), day);
 
             // Read values
             string outData = "";
@@ -527,17 +525,13 @@ namespace SolvoRo.ViewModels
                 // Get heading
                 string outContent = await PrepareHeading();
 
-                string outData = outContent;
-                var info = await PrepareBoardInfo(1);
-                outContent = outData + info;
+                outContent += await PrepareBoardInfo(1);
 
                 // Prepare board B
                 if (Device.Instance.HasSecondaryControllerBoard == true)
                 {
                     outContent += "\n\nBoard B\n";
-                    outData = outContent;
-                    info = await PrepareBoardInfo(3);
-                    outContent = outData + info;
+                    outContent += await PrepareBoardInfo(3);
                 }
 
                 // Prepare time stamp

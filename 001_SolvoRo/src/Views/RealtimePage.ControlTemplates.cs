@@ -25,8 +25,8 @@ namespace SolvoRo.Views
             }
                     .Apply(r => r.SetBinding(Label.TextProperty, new Binding("Description"))), 0, 0);
 
-            // Time
-            var minSpan = new Span
+            // Values
+            var mainValueSpan = new Span
             {
                 FontSize = 18,
                 TextColor = (Color)Xamarin.Forms.Application.Current.Resources["DetailTextColor"],
@@ -42,7 +42,7 @@ namespace SolvoRo.Views
             }
                     .Apply(r => r.SetBinding(Span.TextProperty, "ValuesDivider", mode: BindingMode.OneWay));
 
-            var timeSpan = new Span
+            var secondaryValueSpan = new Span
             {
                 FontSize = 18,
                 TextColor = (Color)Xamarin.Forms.Application.Current.Resources["DetailTextColor"],
@@ -59,15 +59,15 @@ namespace SolvoRo.Views
             }
                     .Apply(r => r.SetBinding(Span.TextProperty, new Binding("UnitMeasureDescriptionComplete", mode: BindingMode.OneWay)));
 
-            var timeLayout = new Label
+            var valueLabel = new Label
             {
                 FormattedText = new FormattedString
                 {
                     Spans =
                                 {
-                                    minSpan,
+                                    mainValueSpan,
                                     valuesDivider,
-                                    timeSpan,
+                                    secondaryValueSpan,
                                     unitSpan
                                 }
                 },
@@ -77,7 +77,7 @@ namespace SolvoRo.Views
             };
 
             // value label (main one)
-            container.Children.Add(timeLayout, 2, 0);
+            container.Children.Add(valueLabel, 2, 0);
 
             // divider lines
             container.Children.Add(new BoxView { HeightRequest = 1, BackgroundColor = (Color)Application.Current.Resources["PageContentBkColor"], Margin = 0, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Fill }, 0, 3, 1, 2);

@@ -165,13 +165,6 @@ namespace Xamarin.Forms.Xaml
 		public XamlCompilationOptions XamlCompilationOptions { get; set; }
 	}
 
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class XamlFilePathAttribute : Attribute
-	{
-		public XamlFilePathAttribute(string filePath = "") { FilePath = filePath; }
-		public string FilePath { get; }
-	}
-
 	public class XamlParseException : Exception
 	{
 		public XamlParseException(string message, System.Xml.IXmlLineInfo xmlInfo, Exception innerException = null)

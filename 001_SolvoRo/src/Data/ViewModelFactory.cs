@@ -30,6 +30,6 @@ namespace SolvoRo.Data
         /// <summary>
         /// Reads the current values from the device.
         /// </summary>
-        public static void proccessValues(this RealtimeViewModel viewModel) => viewModel.UpdateItemsCommand.Execute(null);
+        public static void processValues(this RealtimeViewModel viewModel) => viewModel.UpdateItemsCommand.Execute(null);
     }
 }

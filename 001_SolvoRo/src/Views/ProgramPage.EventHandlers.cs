@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SolvoRo.Views
 {
-    [XamlFilePath("Views/ProgramPage.xaml")]
     public partial class ProgramPage : ContentPage
     {
         ProgramViewModel viewModel;

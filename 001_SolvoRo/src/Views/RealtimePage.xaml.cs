@@ -35,7 +35,7 @@ namespace SolvoRo.Views
                 }
                 viewModel.AutoUpdate = true;
             }
-            ViewModelFactory.getVMRealtime().proccessValues();
+            ViewModelFactory.getVMRealtime().processValues();
         }
 
         protected override void OnDisappearing()

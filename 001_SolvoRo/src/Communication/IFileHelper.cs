@@ -9,14 +9,14 @@ namespace SolvoRo.Communication
         /// Prende i dati da un file.
         /// </summary>
         /// <param name="filename">Nome del file.</param>
-        byte[] GetAssetFileBytesAsync(string filename);
+        byte[] GetAssetFileBytes(string filename);
 
         /// <summary>
         /// Prende i dati da un file.
         /// </summary>
         /// <param name="filename">Nome del file.</param>
         /// <param name="fileExtension">Estensione del file.</param>
-        byte[] GetAssetFileBytesAsync(string filename, string fileExtension);
+        byte[] GetAssetFileBytes(string filename, string fileExtension);
 
         /// <summary>
         /// Restituisce il percorso per i file di tipo locale o esterno.

@@ -16,7 +16,7 @@ namespace SolvoRo.Tools {
 
         public byte[] GetFont(string faceName) {
             using (MemoryStream ms = new MemoryStream()) {
-                return DependencyService.Get<IFileHelper>().GetAssetFileBytesAsync("Roboto-Regular.ttf");
+                return DependencyService.Get<IFileHelper>().GetAssetFileBytes("Roboto-Regular.ttf");
             }
         }
 

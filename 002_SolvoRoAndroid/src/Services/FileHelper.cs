@@ -13,7 +13,7 @@ namespace SolvoRo.Droid
     {
         /* reads a file of the Assets folder; the repository ships no font files, so a font missing there is read
          * from the system fonts instead (Android keeps Roboto in /system/fonts; here: /usr/share/fonts) */
-        public byte[] GetAssetFileBytesAsync(string filename)
+        public byte[] GetAssetFileBytes(string filename)
         {
             try
             {
@@ -34,9 +34,9 @@ namespace SolvoRo.Droid
             }
         }
 
-        public byte[] GetAssetFileBytesAsync(string filename, string fileExtension)
+        public byte[] GetAssetFileBytes(string filename, string fileExtension)
         {
-            return GetAssetFileBytesAsync(Path.ChangeExtension(filename, fileExtension));
+            return GetAssetFileBytes(Path.ChangeExtension(filename, fileExtension));
         }
 
         public string GetStoragePath()

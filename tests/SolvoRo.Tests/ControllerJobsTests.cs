@@ -75,6 +75,18 @@ namespace SolvoRo.Tests
             Assert.Equal(1.5f, Assert.Single(ReportEntry.LoadReportEntries()).ParameterOF1);
         }
 
+        /// <summary>A programming date the report can't read: the OF1 change is written and the user is told the report is not.</summary>
+        [Fact]
+        public void Of1ChangeWithAnUnreadableProgrammingDateSaysTheReportIsNotUpdated()
+        {
+            using var run = new AppRun();
+            run.Controller.Data.Display.First(p => p.Name == "TDR").Value = "2026-01-05 10:15";
+            run.JoinFromLogin().WaitFor("SSID SELECTION").Do("tap Parameters").WaitFor("[16] OF1 | [17] 0 |").Do("tap 17").WaitFor("Select OF1 value").Do("pick 1 1.5").Do("ok");
+            run.WaitFor("Unable to update report").Do("ok");
+            Assert.Equal(1.5f, run.Controller.ParameterValue("OF1"));
+            Assert.Empty(ReportEntry.LoadReportEntries());
+        }
+
         [Fact]
         public void RefusedWritePutsTheOldValueBack()
         {
@@ -103,6 +115,20 @@ namespace SolvoRo.Tests
             // the final ok opens Wi-Fi settings; joining the controller's network and back returns to the app, which reads the boards again
             run.Do("ok").WaitFor("Wi-Fi settings").Do($"wifi {run.Controller.AccessPointName}").Do("back").WaitFor("SSID SELECTION");
             Assert.DoesNotContain("New |", run.Screen);
+        }
+
+        /// <summary>An upload reports its progress by 4096-byte frame up to the whole file; a file read back in 1024-byte chunks
+        /// keeps a character whose bytes fall in two chunks.</summary>
+        [Fact]
+        public async System.Threading.Tasks.Task UploadProgressEndsAtTheWholeFileAndReadKeepsCharactersAcrossChunks()
+        {
+            using var run = new AppRun();
+            var tcp = SolvoRo.Communication.TCPClient.Instance;
+            var text = new string('a', 1023) + "°C" + new string('b', 3174);
+            var progress = new List<double>();
+            Assert.Equal("", await tcp.WriteFile(System.Text.Encoding.UTF8.GetBytes(text), "notes.txt", false, false, progress.Add, 0));
+            Assert.Equal(new[] { 0, 0.5, 1 }, progress);
+            Assert.Equal(text, await tcp.ReadFile("notes.txt"));
         }
 
         /// <summary>UPDATE FIRMWARE shows only when the list has a newer firmware; here the phone's saved list (read when the

@@ -44,7 +44,8 @@ namespace SolvoRo.Tests
             Assert.DoesNotContain("#4A4A4A", run.Screen);
         }
 
-        /// <summary>The next controller joined in the same app run, on the same address, logs the cold room as a signed byte.</summary>
+        /// <summary>The next controller joined in the same app run, on the same address, logs the cold room as a signed byte
+        /// at the end of its record.</summary>
         [Fact]
         public void TheNextControllerShowsItsOwnLogsOfTheSameDayAndSignedBytesBelowZero()
         {
@@ -53,7 +54,7 @@ namespace SolvoRo.Tests
             OpenGraphs(run).Do("back").Do("pause");
             var next = new FlexDevice.FlexController { ClockOffset = run.Controller.ClockOffset };
             var field = next.Data.LogCfg.First(f => f.Name == "S1_NTC");
-            (field.Size, field.Pco) = (8, 0);
+            (field.Size, field.Pco, field.Offset) = (8, 0, next.Data.LogCfg.Max(f => f.Offset + f.Size / 8));
             next.Data.Realtime.First(r => r.Name == "S1_NTC").Value = -12;
             next.Start();
             Environment.SetEnvironmentVariable("SOLVORO_DEVICE_PORT", next.Port.ToString());

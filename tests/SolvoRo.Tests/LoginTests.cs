@@ -46,6 +46,7 @@ namespace SolvoRo.Tests
             Assert.Equal("SN-77", Assert.Single(ReportEntry.LoadReportEntries()).SerialNumber);
         }
 
+        /// <summary>A wrong password, and a cloud that doesn't answer, which is not taken for a wrong password.</summary>
         [Fact]
         public void WrongPasswordIsRefusedOnTheLoginPage()
         {
@@ -54,6 +55,10 @@ namespace SolvoRo.Tests
             run.Do("ok");
             Assert.False(User.Instance.IsLogged);
             Assert.Contains("(LOGIN)", run.Screen);
+
+            run.Cloud.Stop();
+            run.Do("tap LOGIN").WaitFor("Cloud communication error");
+            Assert.DoesNotContain("Wrong password", run.Screen);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System.Linq;
 using SolvoRo.Models;
+using SolvoRo.ViewModels;
+using Xamarin.Forms;
 using Xunit;
 
 namespace SolvoRo.Tests
@@ -52,6 +54,12 @@ namespace SolvoRo.Tests
             Assert.Equal("Kitchen cold room", run.Controller.Disp("DSC"));
             Assert.Empty(ReportEntry.LoadReportEntries());
             Assert.Equal(0, run.Controller.Reboots);
+
+            // with SNR back, the model without a second controller file is programmed to the whole bar
+            run.Controller.Data.Display.Add(new FlexDevice.DisplayParam { Name = "SNR", Value = "", Def = "" });
+            run.Do("tap PROGRAM").WaitFor("Connect to next device");
+            var tabs = run.Phone.Looper.Run(() => (TabbedPage)((NavigationPage)Application.Current.MainPage).CurrentPage);
+            Assert.Equal(1, run.Phone.Looper.Run(() => ((ProgramViewModel)tabs.Children[0].BindingContext).ProgrammingProgress), 6);
         }
     }
 }

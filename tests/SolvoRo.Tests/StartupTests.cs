@@ -14,9 +14,12 @@ namespace SolvoRo.Tests
         {
             using var run = new AppRun();
             run.Controller.ClockOffset = TimeSpan.FromDays(400);
-            run.JoinFromLogin().WaitFor("MAC: 24:0A:C4:5E:91:B7");
+            run.Controller.Data.Info["MAC ADDRESS"] = "24:0a:c4:5e:91:b7";
+            run.JoinFromLogin().WaitFor("MAC: 24:0a:c4:5e:91:b7");
             Assert.Contains(run.Controller.Now.ToString("dd-MM-yyyy"), run.Screen);
             Assert.Contains("SSID SELECTION", run.Screen);
+            // its access point FLEX_AP_B7_ColdRoom1 is named by what follows the prefix of its MAC, whatever the case
+            Assert.Equal("ColdRoom1", Device.Instance.NameToDisplay);
             var coldRoom = Device.Instance.ColdRoomMainValue;
             Assert.NotNull(coldRoom);
 

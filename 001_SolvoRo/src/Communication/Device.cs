@@ -304,7 +304,7 @@ namespace SolvoRo.Communication
             private set
             {
                 SetProperty(ref _pharmaHasSecondaryMonitorProbeEnabled, value);
-                OnPropertyChanged(nameof(PharmaSecondaryBoardDamaged));
+                OnPropertyChanged(nameof(PharmaHasSecondaryMonitorProbe));
             }
         }
 
@@ -332,7 +332,7 @@ namespace SolvoRo.Communication
             private set
             {
                 SetProperty(ref _pharmaHasSecondaryMonitorProbeFaulted, value);
-                OnPropertyChanged(nameof(PharmaSecondaryBoardDamaged));
+                OnPropertyChanged(nameof(PharmaHasSecondaryMonitorProbe));
             }
         }
 
@@ -1898,7 +1898,7 @@ namespace SolvoRo.Communication
                 int offset = logData.Offset;
                 int byteSize = logData.Size / 8;
 
-                if ((offset + byteSize) >= sample.Length)
+                if ((offset + byteSize) > sample.Length)
                     return null;
 
                 byte[] encodedValue = new byte[byteSize];
@@ -1920,7 +1920,7 @@ namespace SolvoRo.Communication
                 int offset = logData.Offset;
                 int byteSize = logData.Size / 8;
 
-                if ((offset + byteSize) >= sample.Length)
+                if ((offset + byteSize) > sample.Length)
                     return null;
 
                 byte[] encodedValue = new byte[byteSize];
@@ -2246,7 +2246,7 @@ namespace SolvoRo.Communication
             {
                 int offset = logData.Offset;
                 int byteSize = logData.Size / 8;
-                if ((offset + byteSize) < sample.Length)
+                if ((offset + byteSize) <= sample.Length)
                 {
                     byte[] encodedValue = new byte[byteSize];
                     Buffer.BlockCopy(sample, offset, encodedValue, 0, byteSize);
@@ -2257,7 +2257,7 @@ namespace SolvoRo.Communication
             {
                 int offset = logData.Offset;
                 int byteSize = logData.Size / 8;
-                if ((offset + byteSize) < sample.Length)
+                if ((offset + byteSize) <= sample.Length)
                 {
                     byte[] encodedValue = new byte[byteSize];
                     Buffer.BlockCopy(sample, offset, encodedValue, 0, byteSize);
@@ -2268,7 +2268,7 @@ namespace SolvoRo.Communication
             {
                 int offset = logData.Offset;
                 int byteSize = logData.Size / 8;
-                if ((offset + byteSize) < sample.Length)
+                if ((offset + byteSize) <= sample.Length)
                 {
                     byte[] encodedValue = new byte[byteSize];
                     Buffer.BlockCopy(sample, offset, encodedValue, 0, byteSize);
@@ -2297,7 +2297,7 @@ namespace SolvoRo.Communication
             {
                 int offset = logData.Offset;
                 int byteSize = logData.Size / 8;
-                if ((offset + byteSize) < sample.Length && byteSize == 2)
+                if ((offset + byteSize) <= sample.Length && byteSize == 2)
                 {
                     byte[] encodedValue = new byte[byteSize];
                     Buffer.BlockCopy(sample, offset, encodedValue, 0, byteSize);
@@ -2318,7 +2318,7 @@ namespace SolvoRo.Communication
             {
                 int offset = logData.Offset;
                 int byteSize = logData.Size / 8;
-                if ((offset + byteSize) < sample.Length && byteSize == 8)
+                if ((offset + byteSize) <= sample.Length && byteSize == 8)
                 {
                     byte[] encodedValue = new byte[byteSize];
                     Buffer.BlockCopy(sample, offset, encodedValue, 0, byteSize);
@@ -2339,7 +2339,7 @@ namespace SolvoRo.Communication
             {
                 int offset = logData.Offset;
                 int byteSize = logData.Size / 8;
-                if ((offset + byteSize) < sample.Length && byteSize == 8)
+                if ((offset + byteSize) <= sample.Length && byteSize == 8)
                 {
                     byte[] encodedValue = new byte[byteSize];
                     Buffer.BlockCopy(sample, offset, encodedValue, 0, byteSize);

@@ -1300,6 +1300,7 @@ namespace SolvoRo.Communication
 
                 int offset = 0;
                 bool isDone = false;
+                List<byte> resultBytes = new List<byte>();
                 // Loop until we received all pages
                 while (!isDone)
                 {
@@ -1356,8 +1357,8 @@ namespace SolvoRo.Communication
                             return "";
                         }
 
-                        // Generate final result
-                        result += System.Text.Encoding.UTF8.GetString(contentBytes);
+                        // Collect the bytes: a character may span two chunks
+                        resultBytes.AddRange(contentBytes);
                         offset += contentBytes.Length;
                         isDone = resp.IsEnd;
                     }
@@ -1370,6 +1371,9 @@ namespace SolvoRo.Communication
                         return "";
                     }
                 }
+
+                // Generate final result
+                result = System.Text.Encoding.UTF8.GetString(resultBytes.ToArray());
 
                 // Disconnect
                 DisconnectFromDevice();
@@ -1404,7 +1408,7 @@ namespace SolvoRo.Communication
                 int offset = 0;
                 int contentLength = content.Length;
                 int lastPage = 0;
-                int totalFramesCount = contentLength / 4096;
+                int totalFramesCount = (contentLength + 4095) / 4096;
                 double increment = 1d / totalFramesCount;
                 double currentProgress = 0;
                 // Call progress

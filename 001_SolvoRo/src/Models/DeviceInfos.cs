@@ -237,7 +237,7 @@ namespace SolvoRo.Models
             else
             {
                 // cut prefix to have the ap friendly name...
-                this.AccessPointFriendlyName = apName.Replace(prefix, "");
+                this.AccessPointFriendlyName = apName.Substring(prefix.Length);
             }
         }
 

@@ -37,7 +37,7 @@ namespace SolvoRo.Models
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                     {
                         var updateResult = await Communication.Device.SetDisplayParameter(this.Name, value);
-                        if (!updateResult)
+                        if (!updateResult && paramValue == value)
                         {
                             paramValue = originalValue;
                             OnPropertyChanged(nameof(Value));

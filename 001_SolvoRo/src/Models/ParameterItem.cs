@@ -41,7 +41,7 @@ namespace SolvoRo.Models
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                     {
                         var updateResult = await Communication.Device.SetParameter(this.Name, value, Decimals, BoardAddress);
-                        if (!updateResult)
+                        if (!updateResult && paramValue == value)
                         {
                             paramValue = originalValue;
                             OnPropertyChanged(nameof(Value));

@@ -118,7 +118,7 @@ namespace SolvoRo.Services {
             try {
                 HttpClientHandler handler = new HttpClientHandler();
 
-                using (HttpClient client = new HttpClient(handler, false)) {
+                using (HttpClient client = new HttpClient(handler, true)) {
                     client.DefaultRequestHeaders.CacheControl = new CacheControlHeaderValue() {
                         NoCache = true
                     };
@@ -147,7 +147,7 @@ namespace SolvoRo.Services {
                     }
                 }
             } catch (Exception e) {
-
+                throw;
             }
 
             return false;
@@ -159,7 +159,7 @@ namespace SolvoRo.Services {
             try {
                 HttpClientHandler handler = new HttpClientHandler();
 
-                using (HttpClient client = new HttpClient(handler, false)) {
+                using (HttpClient client = new HttpClient(handler, true)) {
                     client.DefaultRequestHeaders.Authorization = User.Instance.Authentication;
 
                     client.DefaultRequestHeaders.CacheControl = new CacheControlHeaderValue() {
@@ -267,7 +267,7 @@ namespace SolvoRo.Services {
             try {
                 HttpClientHandler handler = new HttpClientHandler();
 
-                using (HttpClient client = new HttpClient(handler, false)) {
+                using (HttpClient client = new HttpClient(handler, true)) {
                     client.DefaultRequestHeaders.Authorization = User.Instance.Authentication;
 
                     client.DefaultRequestHeaders.CacheControl = new CacheControlHeaderValue() {
@@ -319,7 +319,7 @@ namespace SolvoRo.Services {
             try {
                 HttpClientHandler handler = new HttpClientHandler();
 
-                using (HttpClient client = new HttpClient(handler, false)) {
+                using (HttpClient client = new HttpClient(handler, true)) {
                     client.DefaultRequestHeaders.Authorization = User.Instance.Authentication;
 
                     client.DefaultRequestHeaders.CacheControl = new CacheControlHeaderValue() {
@@ -357,7 +357,7 @@ namespace SolvoRo.Services {
             try {
                 HttpClientHandler handler = new HttpClientHandler();
 
-                using (HttpClient client = new HttpClient(handler, false)) {
+                using (HttpClient client = new HttpClient(handler, true)) {
                     client.DefaultRequestHeaders.Authorization = User.Instance.Authentication;
 
                     client.DefaultRequestHeaders.CacheControl = new CacheControlHeaderValue() {

@@ -642,12 +642,12 @@ namespace SolvoRo.ViewModels
             });
 
             chartsUpdateTimer = new System.Timers.Timer(100);
-            chartsUpdateTimer.Elapsed += async (sender, e) =>
+            chartsUpdateTimer.Elapsed += (sender, e) => Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 if (CanUpdateGraphs)
                     await UpdateGraphs();
                 chartsUpdateTimer.Stop();
-            };
+            });
         }
 
         private async Task UpdateGraphs()
@@ -729,7 +729,7 @@ namespace SolvoRo.ViewModels
                                             double differenceInSeconds = timeDifference.TotalSeconds;
                                             if (differenceInSeconds > 35.0)
                                             {
-                                                int numberOfEntriesToAdd = (int)Math.Round(differenceInSeconds / 30.0);
+                                                int numberOfEntriesToAdd = (int)Math.Ceiling(differenceInSeconds / 30.0) - 1;
                                                 DateTime dateOfAddition = previousEncodedSampleTime.Value.AddSeconds(30.0);
                                                 for (int i = 0; i < numberOfEntriesToAdd; i++)
                                                 {
@@ -860,6 +860,7 @@ namespace SolvoRo.ViewModels
                     {
                         CanUpdateGraphs = true;
                         UserDialogs.Instance.HideLoading();
+                        await UserDialogs.Instance.AlertAsync($"Unable to read logs from {Date.Day}/{Date.Month}/{Date.Year}");
                     }
                     CanUpdateGraphs = true;
 
@@ -1588,7 +1589,7 @@ namespace SolvoRo.ViewModels
             XFont subtitleFont = new XFont("Roboto", 12, XFontStyle.Bold, new XPdfFontOptions(Didstopia.PDFSharp.Pdf.PdfFontEncoding.Unicode));
 
             XSize titleSize = gfx.MeasureString(title, titleFont);
-            XSize subtitleSize = gfx.MeasureString(subtitle, titleFont);
+            XSize subtitleSize = gfx.MeasureString(subtitle, subtitleFont);
             gfx.DrawString(title, titleFont, Didstopia.PDFSharp.Drawing.XBrushes.DarkSlateGray, availableRect.X + (availableRect.Width - titleSize.Width) / 2, availableRect.Y);
             gfx.DrawString(subtitle, subtitleFont, Didstopia.PDFSharp.Drawing.XBrushes.DarkSlateGray, availableRect.X + (availableRect.Width - subtitleSize.Width) / 2, availableRect.Y + titleSize.Height + 15);
 
@@ -1648,7 +1649,7 @@ namespace SolvoRo.ViewModels
             // "Setpoint"
             string setpointStr = "Setpoint";
             size = gfx.MeasureString(setpointStr, font);
-            color = XColor.FromArgb(175, 66, 229);
+            color = XColor.FromArgb(0, 255, 0);
             pen = new XPen(color);
             gfx.DrawLine(pen, new XPoint(x, y + heightHalf), new XPoint(x + dashSize * 0.4, y + heightHalf));
             gfx.DrawString(setpointStr, font, Didstopia.PDFSharp.Drawing.XBrushes.DarkSlateGray, new XRect(x + dashSize * 0.5, y, size.Width, size.Height), new XStringFormat { Alignment = XStringAlignment.Near, LineAlignment = XLineAlignment.Center });
@@ -1704,7 +1705,7 @@ namespace SolvoRo.ViewModels
                 // "Additional"
                 string additionalStr = AdditionalSwitchName;
                 size = gfx.MeasureString(additionalStr, font);
-                color = XColor.FromArgb(255, 170, 0);
+                color = HasHumiditySwitch ? XColor.FromArgb(153, 0, 153) : (HasSecondSetpointSwitch ? XColor.FromArgb(170, 160, 0) : XColor.FromArgb(178, 77, 255));
                 pen = new XPen(color);
                 gfx.DrawLine(pen, new XPoint(x, y + heightHalf), new XPoint(x + dashSize * 0.4, y + heightHalf));
                 gfx.DrawString(additionalStr, font, Didstopia.PDFSharp.Drawing.XBrushes.DarkSlateGray, new XRect(x + dashSize * 0.5, y, size.Width, size.Height), new XStringFormat { Alignment = XStringAlignment.Near, LineAlignment = XLineAlignment.Center });

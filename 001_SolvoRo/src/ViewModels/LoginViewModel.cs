@@ -93,7 +93,10 @@ namespace SolvoRo.ViewModels
             }
 
             // Try the login to the cloud
-            if (!await CloudDataStore.Instance.Login(Username, Password)) 
+            bool logged;
+            try { logged = await CloudDataStore.Instance.Login(Username, Password); }
+            catch (Exception) { await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Cloud communication error", "Error"); return; }
+            if (!logged) 
             { 
                 await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Wrong password or username\nPlease retry", "Warning"); 
                 return; 

@@ -72,6 +72,7 @@ namespace SolvoRo.ViewModels
             }
             catch (Exception)
             {
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Unable to read parameters", "Error");
             }
             finally
             {
@@ -113,7 +114,7 @@ namespace SolvoRo.ViewModels
                     ReportEntry.SaveReportEntries(reportEntries);
 
                 }
-                catch (Exception) { }
+                catch (Exception) { Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Unable to update report", "Error"); }
             }
         }
     }

@@ -96,6 +96,7 @@ namespace SolvoRo.ViewModels
             }
             catch (Exception)
             {
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Unable to read wifi networks", "Error");
             }
             finally
             {

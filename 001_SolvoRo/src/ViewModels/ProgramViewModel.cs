@@ -671,9 +671,8 @@ namespace SolvoRo.ViewModels
 						}
 					}
 
-					
+					ProgrammingProgress += step;
 				}
-				ProgrammingProgress += step;
 
 				if (!await SolvoRo.Communication.Device.WriteDateTime(DateTime.Now))
 				{

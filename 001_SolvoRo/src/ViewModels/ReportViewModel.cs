@@ -221,6 +221,7 @@ namespace SolvoRo.ViewModels
             }
             catch (Exception)
             {
+                UserDialogs.Instance.AlertAsync("Unable to load reports", "Error");
             }
             finally
             {

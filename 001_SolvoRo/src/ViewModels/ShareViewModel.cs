@@ -80,6 +80,7 @@ namespace SolvoRo.ViewModels
             }
             catch (Exception)
             {
+                await UserDialogs.Instance.AlertAsync("Unable to read device details", "Error");
             }
         }
 

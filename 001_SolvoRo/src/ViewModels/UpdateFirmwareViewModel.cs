@@ -148,13 +148,14 @@ namespace SolvoRo.ViewModels {
                 Progress = 0;
 
                 double step = 1.0 / filesToSend.Count;
+                double sentProgress = 0;
 
                 foreach ((string filename, byte[] bytes) in filesToSend) {
                     Message = $"Sending {filename}...";
 
-                    sent = await Device.WriteFile(bytes, filename, false, true, WriteFileProgress, WriteFileTimeout);
+                    sent = await Device.WriteFile(bytes, filename, false, true, p => WriteFileProgress(sentProgress + p * step), WriteFileTimeout);
 
-                    Progress += step;
+                    Progress = sentProgress += step;
                     await Task.Delay(500);
 
                     if (!sent) {

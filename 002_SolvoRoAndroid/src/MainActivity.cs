@@ -101,7 +101,8 @@ namespace SolvoRo.Droid
         {
             if (screenLockDisabled)
             {
-                wakeLock.Release();
+                if (wakeLock.IsHeld)
+                    wakeLock.Release();
                 screenLockDisabled = false;
             }
         }

@@ -14,6 +14,8 @@ namespace SolvoRo.Droid
             ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     public class SplashActivity : FormsAppCompatActivity
 	{
+        private Timer timer;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -29,7 +31,7 @@ namespace SolvoRo.Droid
             if (textCopyright != null)
                 textCopyright.Text = string.Format("© {0} EXAMPLE WORKS LTD\nAll rights reserved", DateTime.Now.Year);
 
-            var timer = new Timer
+            timer = new Timer
             {
                 Interval = 3000,
                 AutoReset = false
@@ -39,6 +41,12 @@ namespace SolvoRo.Droid
                 StartActivity(typeof(MainActivity));
             };
             timer.Start();
+        }
+
+        protected override void OnDestroy()
+        {
+            timer.Dispose();
+            base.OnDestroy();
         }
     }
 }

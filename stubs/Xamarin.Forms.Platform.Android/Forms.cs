@@ -91,12 +91,12 @@ namespace Xamarin.Forms.Platform.Android
             application?.SendSleep();
         }
 
-        /// <summary>The page handles the back key (a NavigationPage pops); else the app goes to the background.</summary>
+        /// <summary>The page handles the back key (a NavigationPage pops); else the activity finishes, as Android's.</summary>
         public override void OnBackPressed()
         {
             if (application?.MainPage?.SendBackButtonPressed() == true)
                 return;
-            Phone.Current.Home();
+            base.OnBackPressed();
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [global::Android.Runtime.GeneratedEnum] global::Android.Content.PM.Permission[] grantResults) =>

@@ -33,6 +33,18 @@ namespace SolvoRo.Tests
             Assert.True(model.SaveCredentials);
         }
 
+        /// <summary>Back on the splash leaves the app: the main activity doesn't follow.</summary>
+        [Fact]
+        public void BackOnTheSplashLeavesTheApp()
+        {
+            using var run = new AppRun();
+            run.Phone.Launch(typeof(SolvoRo.Droid.SplashActivity).Assembly);
+            run.WaitFor("EXAMPLE WORKS LTD").Do("back");
+            System.Threading.Thread.Sleep(3500);
+            run.Phone.WaitForIdle();
+            Assert.Null(run.Phone.Looper.Run(() => run.Phone.TopAppActivity));
+        }
+
         /// <summary>A permission prompt only pauses the activity; leaving the app and returning runs App.OnResume.</summary>
         [Fact]
         public void CameraPromptKeepsTheProgramTabAndReturningRunsTheStartupChecks()

@@ -253,9 +253,10 @@ namespace Android.StandIn
             InBackground = true;
         }
 
-        /// <summary>Back to the app from the home screen or the recent apps.</summary>
+        /// <summary>Back to the app from the home screen or the recent apps; a finished app starts again from its launcher.</summary>
         public void ReturnToApp()
         {
+            if (InBackground && Stack.Count == 0 && AppAssembly != null) { Looper.Post(() => { InBackground = false; Start(LauncherIn(AppAssembly), null, null); }); return; }
             if (!InBackground || Stack.Count == 0) return;
             InBackground = false;
             Stack.Last().Call(Lifecycle.Start);
